@@ -1,0 +1,12 @@
+namespace WcfFrimsLibrary.ordersubmit
+{
+    /// <summary>
+    /// Has no members; only its type is defined here.
+    /// </summary>
+    public class ItemListObject
+    {
+        public ItemListObject()
+        {
+        }
+    }
+}

@@ -1,0 +1,58 @@
+using System;
+using System.Net;
+using System.IO;
+using System.Text;
+
+namespace WcfFrimsLibrary.samsara
+{
+    public class HttpProAsync
+    {
+        public string Url { get; set; }
+        public string JsonContent { get; set; }
+        public string JsonResponse { get; set; }
+
+        public void PostQuery()
+        {
+            HttpWebRequest request = WebRequest.Create(Url) as HttpWebRequest;
+            request.ContentType = "application/json";
+            request.Method = "POST";
+            request.BeginGetRequestStream(new AsyncCallback(GetRequestStreamCallback), request);
+        }
+
+        private void GetRequestStreamCallback(IAsyncResult callbackResult)
+        {
+            HttpWebRequest myWebRequest1 = (HttpWebRequest)callbackResult.AsyncState;
+            // End the Asynchronous request.
+            Stream postStream = myWebRequest1.EndGetRequestStream(callbackResult);
+            byte[] content = Encoding.UTF8.GetBytes(JsonContent);
+            // Add the post data to the web request
+            postStream.Write(content, 0, content.Length);
+            postStream.Flush();
+            // Start the asynchronous request to get the response
+            myWebRequest1.BeginGetResponse(new AsyncCallback(GetResponsetStreamCallback), myWebRequest1);
+        }
+        private void GetResponsetStreamCallback(IAsyncResult callbackResult)
+        {
+            try
+            {
+                HttpWebRequest myWebRequest = (HttpWebRequest)callbackResult.AsyncState;
+                HttpWebResponse response = (HttpWebResponse)myWebRequest.EndGetResponse(callbackResult);
+                
+                string result = string.Empty;
+
+                Stream responseStream = response.GetResponseStream();
+                StreamReader streamReader = new StreamReader(responseStream);
+                result = streamReader.ReadToEnd();
+
+                responseStream.Flush();
+                JsonResponse = result;
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+
+        }
+
+    }
+}

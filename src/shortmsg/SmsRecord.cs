@@ -1,0 +1,10 @@
+using System;
+
+namespace WcfFrimsLibrary.shortmsg
+{
+	public class SmsRecord
+	{
+		public String NoticeType { get; set; }
+		public String NoticeInfo { get; set; }
+	}
+}
