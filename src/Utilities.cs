@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using Aspose.Words;
 using System.Data;
-using Aspose.BarCode;
 using System.IO.Compression;
 using ZXing;
 

@@ -4,7 +4,6 @@ using System.IO;
 using System.Net.Mail;
 using System.Net;
 using System.Threading;
-using WcfFrimsLibrary.util;
 
 namespace WcfFrimsLibrary.devicedata
 {

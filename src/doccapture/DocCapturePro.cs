@@ -7,7 +7,6 @@ using System.IO;
 using System.Text;
 using System.Web;
 using System.Web.Script.Serialization;
-using WcfFrimsLibrary.util;
 
 namespace WcfFrimsLibrary.doccapture
 {

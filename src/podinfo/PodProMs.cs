@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing.Imaging;
 using System.Data.Odbc;
 using System.Data;
-using WcfFrimsLibrary.util;
 using WcfFrimsLibrary.para;
 
 namespace WcfFrimsLibrary.podinfo

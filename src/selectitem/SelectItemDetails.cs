@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using WcfFrimsLibrary.user;
 using Encryption.Keys;
 
 namespace WcfFrimsLibrary.selectitem

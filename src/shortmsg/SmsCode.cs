@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Text;
 using WcfFrimsLibrary.devicedata;
-using WcfFrimsLibrary.user;
 using Encryption;
 
 namespace WcfFrimsLibrary.shortmsg
