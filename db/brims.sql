@@ -1,0 +1,70 @@
+-- Database Brims (in PostgreSQL: brims), schema dbo: the tables and columns that the code reads
+-- and writes. Loaded by stubs/setup.sh.
+CREATE SCHEMA IF NOT EXISTS dbo;
+SET search_path = dbo;
+
+CREATE TABLE Customer (Cust_ID bigint PRIMARY KEY, Cust_Name varchar(100), Cust_Pro_Len int);
+CREATE TABLE Department (Dept_ID bigint PRIMARY KEY, Cust_ID bigint);
+CREATE TABLE Asset (Asset_ID bigint PRIMARY KEY, Dept_ID bigint, Asset_Pin varchar(20), Asset_BBID varchar(20),
+    Asset_Phone varchar(16), Asset_Email varchar(100), Asset_AppName varchar(20), Asset_User varchar(50), Asset_Pswd varchar(50));
+CREATE TABLE Parameter (Dept_ID bigint, PM_GPSSendTime varchar(20), PM_GPSCaptureTime varchar(20), PM_Push_Service varchar(20),
+    PM_SendDataWithGPS varchar(20), PM_History_Ord varchar(20), PM_History_Msg varchar(20), PM_History_Log varchar(20),
+    PM_Pic_Num varchar(20), PM_OrdUp_Mth varchar(20), PM_OrdScanCube varchar(20), PM_OrdScanCubeData varchar(200));
+
+CREATE TABLE OrdExtraServicesItem (OESI_ID bigint, OESI_Name varchar(50), OESI_Name_Fr varchar(50), OESI_Type varchar(10),
+    OESI_AddDay varchar(10), OESI_Note varchar(200), Cust_ID bigint, OESI_Item varchar(50), OESI_Unit varchar(20));
+CREATE TABLE OrdExtraServicesData (OD_ID bigint, OESI_ID bigint, OESD_Data varchar(50), OESD_Date timestamp, Cust_ID bigint);
+CREATE TABLE DailyLog_Type (DLT_ID bigint, DLT_Name varchar(50), DLT_Name_Fr varchar(50), DLT_Status varchar(10),
+    DLT_Note varchar(200), Cust_ID bigint);
+CREATE TABLE DailyLog (Asset_ID bigint, DLT_ID bigint, DL_Time timestamp, DL_Note varchar(200));
+CREATE TABLE OrderPickupScan (Asset_ID bigint, OD_ID bigint, OrdNo int, OrdPcs int, OrdWt int, OrdSkid int, DesTrm int,
+    DesTrmRrv varchar(20), DesCity varchar(50), Shipper varchar(100), Consignee varchar(100), Collect int, ScanTime timestamp,
+    OrdDate int, OrdTime int, Updated varchar(20), UpTime varchar(20), Note varchar(200));
+
+CREATE TABLE OrderSubmitItem (OSI_ID bigint, Dept_ID bigint, OSI_Tag varchar(20), OSI_DisplayName varchar(50),
+    OSI_OrderType varchar(10), OSI_DisplayValue varchar(100), OSI_SeqNo int, OSI_Mandatory varchar(10),
+    OSI_ItemType varchar(10), OSI_ItemList varchar(200));
+CREATE TABLE OrderDetail (OD_ID bigint PRIMARY KEY, OD_Status varchar(2), OD_SubStatus varchar(2), OD_Ready_At timestamp,
+    OD_Comp_Date timestamp, OD_Arrived timestamp, OD_Departed timestamp, OD_UpdateTime timestamp, OD_SendTime timestamp,
+    OD_Type varchar(2), OD_Departid varchar(10), OD_Orderno varchar(20), OD_SeqId varchar(10));
+CREATE TABLE OrderSubmitData (OSI_ID bigint, OD_ID bigint, OSD_Value varchar(500), OSD_UpateTime timestamp, OSI_Tag varchar(20));
+CREATE TABLE OrderGetTime (OD_ID bigint, OD_Get_Time timestamp);
+CREATE TABLE OrderDeleteTime (OD_ID bigint, OD_Del_Time timestamp);
+-- The queues to the AS400: UA_SQL holds whole statements.
+CREATE TABLE UptoAS400 (UA_TYPE varchar(16), UA_SQL text, UA_DATE timestamp);
+CREATE TABLE UptoScanOrdAS400 (UA_TYPE varchar(16), UA_Data text, UA_DATE timestamp);
+
+CREATE TABLE DeviceData (Asset_ID bigint, Type varchar(20), DataId varchar(50), AddDate timestamp, DataVal varchar(500));
+CREATE TABLE MngToken (Asset_ID bigint, Token varchar(100));
+CREATE TABLE DevHist (Asset_ID bigint, Pin varchar(20), Token varchar(100), LastUpdate timestamp, Status int);
+CREATE TABLE DocCapture (Asset_ID bigint, DC_Date timestamp, DC_Type varchar(20), DC_Url varchar(300), DC_Note varchar(100),
+    DC_Unit varchar(100));
+
+-- IncludeTrailer is a bit in SQL Server, which reads as True or False text; it is kept as that text.
+CREATE TABLE InspectionItem (InspItem_ID bigint PRIMARY KEY, ItemName varchar(100),
+    IncludeTrailer varchar(5) CHECK (IncludeTrailer IN ('True', 'False')));
+CREATE TABLE InspectionData (InspItem_ID bigint, Asset_ID bigint, Record_UtcTime varchar(20), Record_DateTime varchar(20),
+    Location varchar(100), Loc_Lat varchar(20), Loc_Long varchar(20), Truck_Maker varchar(50), Truck_Plate varchar(20),
+    Odometer_Read varchar(20), Defect_Truck varchar(200), Repair_Truck varchar(200), Trailer1_Plate varchar(20),
+    Trailer2_Plate varchar(20), Defect_Trailer1 varchar(200), Repair_Trailer1 varchar(200), Defect_Trailer2 varchar(200),
+    Repair_Trailer2 varchar(200));
+CREATE TABLE InspectionHx (InspItem_ID bigint, Asset_ID bigint, InspHx_Type varchar(10), InspHx_UtcTime varchar(20),
+    InspHx_LocTime timestamp, Loc_Lat varchar(20), Loc_Long varchar(20), Trailer_No varchar(20), Insp_Status varchar(10),
+    Insp_Note varchar(200));
+
+CREATE TABLE Mockup (ProNo varchar(16), Exception varchar(10), Notes varchar(200), Receiver varchar(30), AddDate varchar(8),
+    AddTime varchar(6), SignPath varchar(150), CId varchar(16), CellNo varchar(16), ExtraData varchar(300),
+    ArriveTime varchar(6), DepartTime varchar(6));
+CREATE TABLE MockupExtraData (ProNo varchar(16), CellNo varchar(16), ExtraData varchar(200), AddDate varchar(8), AddTime varchar(6));
+
+CREATE TABLE SamsaraInfo (ID bigint GENERATED BY DEFAULT AS IDENTITY PRIMARY KEY, Company varchar(20), "order" varchar(20),
+    Type varchar(10), Contact varchar(100), Samsara_ID varchar(50), CreateDatetime timestamp, UpdateDatetime timestamp,
+    Sent smallint DEFAULT 0);
+CREATE TABLE SelectItemMng (List_Id bigint, Data_Nm varchar(50), Name_En varchar(100), Name_Fr varchar(100));
+CREATE TABLE ShortMessageMng (ID bigint PRIMARY KEY, Phone varchar(16), Email varchar(100), Url varchar(100), Body varchar(500));
+CREATE TABLE SmsRecord (ID bigint GENERATED BY DEFAULT AS IDENTITY PRIMARY KEY, Asset_ID bigint, Asset_Phone varchar(16),
+    NoticeCnt int, NoticeType varchar(20), NoticeInfo varchar(500), NoticeStatus varchar(50), AddDate timestamp,
+    UpdateDate timestamp);
+CREATE TABLE WtData (Cust_ID bigint, WT_Phone varchar(16), WT_Guid varchar(50), WT_ProNo varchar(16), WT_Pcs varchar(10),
+    WT_Skid varchar(10), WT_Wgt varchar(10), WT_Terminal varchar(10), WT_User varchar(50), WT_Status varchar(10),
+    WT_AddDate varchar(8), WT_AddTime varchar(6));
