@@ -55,7 +55,7 @@ namespace WcfFrimsLibrary.Tests
         public static TestUser NewUser(string appName = "FRIMS")
         {
             TestUser user = new TestUser { CustId = NewId(), DeptId = NewId(), AssetId = NewId() };
-            user.Phone = "55" + user.AssetId.ToString("D8").Substring(0, 8);
+            user.Phone = "55" + (user.AssetId % 100000000).ToString("D8");
             user.Pin = "P" + user.AssetId;
             Run("INSERT INTO Brims.dbo.Customer (Cust_ID, Cust_Name, Cust_Pro_Len) VALUES (?, ?, 8)", user.CustId, "Customer " + user.CustId);
             Run("INSERT INTO Brims.dbo.Department (Dept_ID, Cust_ID) VALUES (?, ?)", user.DeptId, user.CustId);
