@@ -1,12 +1,14 @@
 #!/usr/bin/env bash
 # Installs, configures and starts the stand-ins that the tests and the service reach (see README):
-# SQL Server (PostgreSQL and psqlODBC behind stubs/sqlserver/front.py). Run as root; safe to run twice.
+# SQL Server (PostgreSQL and psqlODBC behind stubs/sqlserver/front.py), the SMTP relays (aiosmtpd,
+# stubs/mail/smtpd.py) and the route API (stubs/routeapi/server.py), with a local CA that the system
+# and Mono trust. Run as root; safe to run twice.
 set -eu
 here=$(cd "$(dirname "$0")" && pwd)
 top=$(dirname "$here")
 export DEBIAN_FRONTEND=noninteractive
 
-packages="postgresql odbc-postgresql unixodbc python3"
+packages="postgresql odbc-postgresql unixodbc python3 python3-aiosmtpd openssl ca-certificates ca-certificates-mono"
 if ! dpkg -s $packages >/dev/null 2>&1; then
     apt-get update -qq
     apt-get install -y -qq $packages >/dev/null
@@ -56,7 +58,37 @@ fi
 
 # The front that speaks for SQL Server on 127.0.0.1:5432.
 if ! listening 5432; then
-    nohup python3 "$here/sqlserver/front.py" 5432 5433 >/var/log/frims-sqlfront.log 2>&1 &
+    nohup /usr/bin/python3 "$here/sqlserver/front.py" 5432 5433 >/var/log/frims-sqlfront.log 2>&1 &
     for _ in $(seq 50); do listening 5432 && break; sleep 0.1; done
 fi
+# A local CA, trusted by the system and by Mono, signs the certificate of the TLS stand-ins.
+state=/var/lib/frims-stubs
+certs=$state/certs
+if [ ! -s "$certs/server.crt" ]; then
+    mkdir -p "$certs"
+    openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=FRIMS stand-in CA" \
+        -keyout "$certs/ca.key" -out "$certs/ca.crt" 2>/dev/null
+    openssl req -newkey rsa:2048 -nodes -subj "/CN=smtp.office365.com" -keyout "$certs/server.key" -out "$certs/server.csr" 2>/dev/null
+    printf 'subjectAltName=DNS:smtp.office365.com,DNS:api.samsara.com\nextendedKeyUsage=serverAuth\n' > "$certs/server.ext"
+    openssl x509 -req -in "$certs/server.csr" -CA "$certs/ca.crt" -CAkey "$certs/ca.key" -CAcreateserial -days 3650 \
+        -extfile "$certs/server.ext" -out "$certs/server.crt" 2>/dev/null
+fi
+if ! cmp -s "$certs/ca.crt" /usr/local/share/ca-certificates/frims-stubs-ca.crt; then
+    cp "$certs/ca.crt" /usr/local/share/ca-certificates/frims-stubs-ca.crt
+    update-ca-certificates >/dev/null 2>&1
+    cert-sync --quiet /etc/ssl/certs/ca-certificates.crt >/dev/null
+fi
+
+# SMTP on 127.0.0.1:25 and :587 (STARTTLS); each message is kept in $state/mail.
+if ! listening 25; then
+    nohup /usr/bin/python3 "$here/mail/smtpd.py" "$state/mail" "$certs/server.crt" "$certs/server.key" >/var/log/frims-smtpd.log 2>&1 &
+fi
+# The route API on 127.0.0.1:443.
+if ! listening 443; then
+    nohup /usr/bin/python3 "$here/routeapi/server.py" "$certs/server.crt" "$certs/server.key" 443 >/var/log/frims-routeapi.log 2>&1 &
+fi
+for port in 25 587 443; do
+    for _ in $(seq 100); do listening $port && break; sleep 0.1; done
+    listening $port || { echo "stand-in on port $port did not start" >&2; exit 1; }
+done
 echo "stand-ins ready"
