@@ -385,7 +385,7 @@ namespace WcfFrimsLibrary
         private static bool IsInFolder(string folder, string path)
         {
             string root = Path.GetFullPath(folder);
-            if (!root.EndsWith(Path.DirectorySeparatorChar.ToString()))
+            if (!root.EndsWith("\\") && !root.EndsWith("/"))
                 root += Path.DirectorySeparatorChar;
             return Path.GetFullPath(path).StartsWith(root, StringComparison.OrdinalIgnoreCase);
         }

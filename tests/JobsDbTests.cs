@@ -257,6 +257,68 @@ namespace WcfFrimsLibrary.Tests
             Assert.Equal("1", info.Sent);
         }
 
+        [Fact]
+        public void GetProInfoAnswersThePodRows()
+        {
+            TestUser user = Db.NewUser();
+            string proBill = "B" + Db.NewId();
+            Db.RunAt(Db.TRACK_AND_TRACE, "INSERT INTO dbo.PodInfo (Probill, Receiver, DeliveredAt, SignPath) VALUES (?, 'Lee', '2024-03-03 14:05:00', 'sign.png')", proBill);
+            Result result = new podinfo.ProInfoProcess().GetProInfo(user.Phone, proBill);
+            Assert.Equal("OK", result.Title);
+            Assert.Single(result.Detail);
+            Assert.Contains("\"probill\":\"" + proBill + "\"", result.Detail[0]);
+            Assert.Contains("\"receiver\":\"Lee\"", result.Detail[0]);
+
+            result = new podinfo.ProInfoProcess().GetProInfo(user.Phone, "none");
+            Assert.Equal(new[] { "[]" }, result.Detail);
+        }
+
+        [Fact]
+        public void UploadDeviceDataSavesOrAnswersTheRefusal()
+        {
+            TestUser user = Db.NewUser();
+            string dataId = "D" + Db.NewId();
+            Result result = new DataProcess().UploadData(user.Phone, "[{\"Type\":\"GPS\",\"Id\":\"" + dataId + "\",\"Data\":\"45.5,-73.6\"}]");
+            Assert.Equal("OK", result.Title);
+            result = new DataProcess().UploadData(user.Phone, "[{\"Type\":\"GPS\",\"Id\":\"" + dataId + "\",\"Data\":\"45.6,-73.7\"}]");
+            Assert.Equal("OK", result.Title);
+            Assert.Equal("45.6,-73.7", Db.Query("SELECT DataVal FROM Brims.dbo.DeviceData WHERE DataId=?", dataId).Rows[0][0]);
+
+            // Type holds 20 characters.
+            result = new DataProcess().UploadData(user.Phone, "[{\"Type\":\"" + new string('G', 30) + "\",\"Id\":\"1\",\"Data\":\"x\"}]");
+            Assert.Equal("Error", result.Title);
+            Assert.StartsWith("DB Operation Error: ", result.Detail[0]);
+        }
+
+        [Fact]
+        public void LoginRecordsTheToken()
+        {
+            TestUser user = Db.NewUser();
+            Db.Run("INSERT INTO Brims.dbo.MngToken (Asset_ID, Token) VALUES (?, 'old')", user.AssetId);
+            Result result = new LoginProcess().Login(key.Encryption(256, "user" + user.AssetId), key.Encryption(256, "pswd" + user.AssetId), key.Encryption(256, "tok42"));
+            Assert.Equal("OK", result.Title);
+            Assert.Equal(new[] { "OK" }, result.Detail);
+            DataTable tokens = Db.Query("SELECT Token FROM Brims.dbo.MngToken WHERE Asset_ID=?", user.AssetId);
+            Assert.Equal(new[] { "tok42" }, tokens.Rows.Cast<DataRow>().Select(r => r[0].ToString()).ToArray());
+            DataRow hist = Db.Query("SELECT Pin, Token, Status FROM Brims.dbo.DevHist WHERE Asset_ID=?", user.AssetId).Rows[0];
+            Assert.Equal(user.Pin, hist["Pin"]);
+            Assert.Equal("tok42", hist["Token"]);
+
+            result = new LoginProcess().Login(key.Encryption(256, "user" + user.AssetId), key.Encryption(256, "wrong"), key.Encryption(256, "tok43"));
+            Assert.Equal("Error", result.Title);
+            Assert.Equal("Permission Denied.", result.Detail[0]);
+        }
+
+        [Fact]
+        public void UploadDocDataSavesTheImage()
+        {
+            string cellno = "5145550" + Db.NewId() % 1000;
+            Result result = new DocCapturePro().UploadData(cellno, "BOL", "T12", "", Convert.ToBase64String(TestImages.Png(TestImages.Code(BarcodeFormat.CODE_128, "12345678")).ToArray()));
+            Assert.Equal("OK", result.Title);
+            using (System.Drawing.Bitmap saved = new System.Drawing.Bitmap(@"C:\work\2021\Docs\test file\" + cellno + "_BOL.jpg"))
+                Assert.Equal("12345678", TestImages.Decode(saved));
+        }
+
         private static string App(TestUser user)
         {
             return key.Encryption(256, user.Phone);

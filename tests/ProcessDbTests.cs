@@ -246,6 +246,60 @@ namespace WcfFrimsLibrary.Tests
             Assert.Equal("Permission Denied.", new Process().CheckUserAndProExist("1999999999", proNo, out userObj).Detail[0]);
         }
 
+        [Fact]
+        public void SendSmsRecordAnswersTheCodeThatGetSmsRecordTakes()
+        {
+            TestUser user = Db.NewUser();
+            Key key = new Key();
+            string id = new Process().AddSmsRecord(key.Encryption(512, user.Phone + ",2718"), "DELIVERY", "Order 78 delivered", "18").Detail[0];
+
+            Result result = new Process().SendSmsRecord(key.Encryption(512, user.Phone + "," + id + ",12"), "3");
+            Assert.Equal("OK", result.Title);
+            Assert.Equal(2, result.Detail.Count);
+
+            result = new Process().GetSmsRecord(result.Detail[0], result.Detail[1]);
+            Assert.Equal("OK", result.Title);
+            Assert.Equal("{\"NoticeType\":\"DELIVERY\",\"NoticeInfo\":\"Order 78 delivered\"}", result.Detail[0]);
+        }
+
+        [Fact]
+        public void GetMockupExtrSvcItemListsTheItemsOfThePhone()
+        {
+            TestUser user = Db.NewUser();
+            Db.Run("INSERT INTO Brims.dbo.OrdExtraServicesItem (OESI_ID, OESI_Name, OESI_Name_Fr, OESI_Type, Cust_ID) VALUES (5, 'Detention', 'Attente', 'A', ?)", user.CustId);
+            Result result = new Process().GetMockupExtrSvcItem(user.Phone);
+            Assert.Equal("OK", result.Title);
+            OrdExtrSvcItemObject item = Json.Deserialize<OrdExtrSvcItemObject>(result.Detail[0]);
+            Assert.Equal("5", item.Oesi_Id);
+            Assert.Equal("Attente", item.Oesi_Name_Fr);
+        }
+
+        [Fact]
+        public void GetBarcodeReadsTheCodeOfABase64Picture()
+        {
+            TestUser user = Db.NewUser();
+            string png = Convert.ToBase64String(TestImages.Png(TestImages.Code(ZXing.BarcodeFormat.CODE_128, "PRO12345")).ToArray());
+            Result result = new Process().GetBarcode(user.Phone, "png", png);
+            Assert.Equal("OK", result.Title);
+            Assert.Equal(new[] { "PRO12345" }, result.Detail);
+
+            result = new Process().GetBarcode(user.Phone, "png", Convert.ToBase64String(new byte[] { 1, 2, 3 }));
+            Assert.Equal("Cannot found barcode from image.", result.Detail[0]);
+        }
+
+        [Fact]
+        public void UploadOrdExtrSvcDataKeepsARefusedUploadAsAFile()
+        {
+            TestUser user = Db.NewUser();
+            string orderId = Db.NewId().ToString();
+            // OESD_Data holds 50 characters.
+            string data = "[{\"id\":\"6\",\"value\":\"" + new string('9', 60) + "\"}]";
+            Result result = new Process().UploadOrdExtrSvcData(user.Phone, data, orderId);
+            Assert.Equal("Error", result.Title);
+            string file = Directory.GetFiles(Directory.GetCurrentDirectory(), "*" + user.AssetId + "_" + orderId + ".txt", SearchOption.AllDirectories)[0];
+            Assert.Equal(data, File.ReadAllText(file));
+        }
+
         private static string PinOf(TestUser user)
         {
             return Db.Query("SELECT Asset_Pin FROM Brims.dbo.Asset WHERE Asset_ID=?", user.AssetId).Rows[0][0].ToString();

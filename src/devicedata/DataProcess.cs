@@ -41,7 +41,7 @@ namespace WcfFrimsLibrary.devicedata
                 List<string> infList = UploadData(data);
                 if (infList.Count > 0)
                 {
-                    res = p.GetResult(infList);
+                    return p.GetResult(infList);
                 }
             }
             catch (Exception e)

@@ -47,8 +47,23 @@ namespace WcfFrimsLibrary.devicedata
                 return res;
             }
 
+            // The user is in: the device's token replaces the old one and is added to the history.
+            string assetId = dt.Rows[0]["Asset_ID"].ToString();
+            string pin = dt.Rows[0]["Asset_Pin"].ToString().TrimEnd();
+            err = mDataProObj.SetData(order.Constant.db_con, GetDeleteMngTokenSql(assetId));
+            if (err == null)
+                err = mDataProObj.SetData(order.Constant.db_con, GetInsertMngTokenSql(assetId, token));
+            if (err == null)
+                err = mDataProObj.SetData(order.Constant.db_con, GetInsertDevHistSql(assetId, pin, token));
+
             res = new Result();
-            res.Detail.Add("Permission Denied.");
+            if (err != null)
+            {
+                res.Title = "Error";
+                res.Detail.Add(err);
+                return res;
+            }
+            res.Detail.Add("OK");
             return res;
         }
 

@@ -21,7 +21,7 @@ namespace WcfFrimsLibrary.doccapture
            string err = "OK";
            try
            {
-           if (Path.GetFileName(fileName) != cellno + "_" + type + ".jpg")
+           if (Path.GetFileName(fileName.Replace('\\', Path.DirectorySeparatorChar)) != cellno + "_" + type + ".jpg")
            {
                throw new ArgumentException("Invalid file name");
            }

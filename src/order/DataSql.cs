@@ -52,7 +52,7 @@ namespace WcfFrimsLibrary.order
                 tmpCellNo0 = cellno.Substring(1);
             }
 
-            String strX = "SELECT C.OESI_ID,C.OESI_Name,C.OESI_Type,C.OESI_AddDay,C.OESI_Note,C.Cust_ID,C.OESI_Item,C.OESI_Unit FROM Brims.dbo.Asset AS A" +
+            String strX = "SELECT C.OESI_ID,C.OESI_Name,C.OESI_Name_Fr,C.OESI_Type,C.OESI_AddDay,C.OESI_Note,C.Cust_ID,C.OESI_Item,C.OESI_Unit FROM Brims.dbo.Asset AS A" +
                 " JOIN Brims.dbo.Department AS B ON A.Dept_ID=B.Dept_ID JOIN Brims.dbo.OrdExtraServicesItem AS C ON B.Cust_ID=C.Cust_ID WHERE (Asset_Phone='" + Esc(tmpCellNo0) + "' OR Asset_Phone='"
                 + Esc(tmpCellNo1) + "')";
 

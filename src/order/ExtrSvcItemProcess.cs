@@ -94,8 +94,7 @@ namespace WcfFrimsLibrary.order
         }
 
         /// <summary>
-        /// Same lookup by phone number. Its query does not select OESI_Name_Fr, so GetExtrSvcItem
-        /// needs that column in the result or it throws when reading the row.
+        /// Same lookup by phone number.
         /// </summary>
         public Result GetMockupExtrSvcItem(String CellNo)
         {

@@ -156,9 +156,9 @@ namespace WcfFrimsLibrary.order
         {
             // A separator is added to the base path, so a folder such as "5x" does not count as
             // being inside folder "5".
-            String baseFull = System.IO.Path.GetFullPath(folder).TrimEnd('\\', '/') + System.IO.Path.DirectorySeparatorChar;
+            String baseFull = System.IO.Path.GetFullPath(folder).TrimEnd('\\', '/');
             String full = System.IO.Path.GetFullPath(path);
-            return full.StartsWith(baseFull, StringComparison.OrdinalIgnoreCase);
+            return full.StartsWith(baseFull + "\\", StringComparison.OrdinalIgnoreCase) || full.StartsWith(baseFull + "/", StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>

@@ -60,17 +60,13 @@ namespace WcfFrimsLibrary.podinfo
 
                     dr = cmd.ExecuteReader();
 
-                    DataTable dt_1 = new DataTable();
-                    // Load reads the current result set and advances the reader, so the NextResult
-                    // loop starts from the second set.
-                    dt_1.Load(dr);
-                    list.Add(dt_1);
-
-                    while (dr.NextResult())
+                    // Load reads the current result set and moves on to the next one, closing the
+                    // reader after the last, so each turn reads one set.
+                    while (!dr.IsClosed)
                     {
-                        DataTable dt_2 = new DataTable();
-                        dt_2.Load(dr);
-                        list.Add(dt_2);
+                        DataTable dt_1 = new DataTable();
+                        dt_1.Load(dr);
+                        list.Add(dt_1);
                     }
 
                 }

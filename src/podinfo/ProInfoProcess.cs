@@ -61,8 +61,8 @@ namespace WcfFrimsLibrary.podinfo
             catch (Exception ex)
             {
                 strErr = "Upload Daily Log Error: " + ex.Message;
+                result = mProc.GetResult(strErr, status);
             }
-            result = mProc.GetResult(strErr, status);
             return result;
         }
 

@@ -68,6 +68,8 @@ namespace WcfFrimsLibrary.shortmsg
 			}
 
 			retObj = new Result();
+			retObj.Detail.Add(outCode);
+			retObj.Detail.Add(sum.ToString());
 
 			return retObj;
 		}
