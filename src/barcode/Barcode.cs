@@ -12,8 +12,9 @@ namespace WcfFrimsLibrary.barcode
         public void readBarcode(Bitmap bmp, out List<string> codes)
         {
             codes = new List<string>();
-            BarcodeReader reader = new BarcodeReader { AutoRotate = true, TryInverted = true };
+            BarcodeReader reader = new BarcodeReader { AutoRotate = true };
             reader.Options.TryHarder = true;
+            reader.Options.TryInverted = true;
             ZXing.Result[] results = reader.DecodeMultiple(bmp);
             if (results == null)
                 return;
