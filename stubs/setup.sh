@@ -32,7 +32,13 @@ if [ ! -s "$pgdata/PG_VERSION" ]; then
     printf 'local all all trust\nhost all all 127.0.0.1/32 trust\n' > "$pgdata/pg_hba.conf"
 fi
 if ! listening 5433; then
-    su postgres -c "$pgbin/pg_ctl -D $pgdata -l $pgdata/server.log -w -o '-p 5433 -k /tmp -c listen_addresses=127.0.0.1' start" >/dev/null
+    # A server stopped with its machine leaves its lock files, whose PID may now be another process's.
+    pid=$(head -n 1 "$pgdata/postmaster.pid" 2>/dev/null || true)
+    if ! tr '\0' ' ' < "/proc/${pid:-0}/cmdline" 2>/dev/null | grep -q -- "-D $pgdata "; then
+        rm -f "$pgdata/postmaster.pid" /tmp/.s.PGSQL.5433.lock
+    fi
+    su postgres -c "$pgbin/pg_ctl -D $pgdata -l $pgdata/server.log -w -o '-p 5433 -k /tmp -c listen_addresses=127.0.0.1' start" >/dev/null ||
+        { tail -n 20 "$pgdata/server.log" >&2; exit 1; }
 fi
 
 # The logins of the connection strings, with schema dbo first; the databases and their schema.
