@@ -101,9 +101,16 @@ namespace WcfFrimsLibrary
                 ord.Collect.ToString(), time, ord.OrdDate.ToString(), ord.OrdTime.ToString(), ord.Updated, ord.UpTime, ord.Note);
         }
 
-        public string UpdateFrimsAppsPin(string assetId, string pin)
+        /// <summary>
+        /// Throws when the PIN is not written: FrimsApps and AndroidApps report a failed row from its exception.
+        /// </summary>
+        public void UpdateFrimsAppsPin(string assetId, string pin)
         {
-            return SetData(Constant.db_con, "UPDATE Brims.dbo.Asset SET Asset_Pin=? WHERE Asset_ID=?", pin, assetId);
+            using (OdbcConnection con = new OdbcConnection(Constant.db_con))
+            using (OdbcCommand cmd = GetCommand(con, "UPDATE Brims.dbo.Asset SET Asset_Pin=? WHERE Asset_ID=?", new string[] { pin, assetId }))
+            {
+                cmd.ExecuteNonQuery();
+            }
         }
 
         public string GetData(string conn, string sql, out DataTable dt)

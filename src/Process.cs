@@ -175,9 +175,8 @@ namespace WcfFrimsLibrary
                 DataProMs prods = new DataProMs();
                 foreach (DailyLogObject info in infoList)
                 {
-                    // Only the last insert's error is kept; an earlier failure is overwritten by a
-                    // later success.
-                    mError = prods.InsertDailyLogPro(info);
+                    // A later success keeps the error of an earlier refused entry.
+                    mError = prods.InsertDailyLogPro(info) ?? mError;
                 }
             }
             catch (Exception ex)

@@ -50,6 +50,9 @@ namespace WcfFrimsLibrary.Tests
             result = new CheckPermission().Check(key.Encryption(256, "nobody@fleet.example"));
             Assert.Equal("Error", result.Title);
             Assert.Equal(new[] { "Permission Denied." }, result.Detail);
+
+            result = new CheckPermission().Check("");
+            Assert.Equal(new[] { "Permission Denied." }, result.Detail);
         }
 
         [Fact]
@@ -310,13 +313,29 @@ namespace WcfFrimsLibrary.Tests
         }
 
         [Fact]
-        public void UploadDocDataSavesTheImage()
+        public void UploadDocDataSavesTheImageAndItsRow()
         {
-            string cellno = "5145550" + Db.NewId() % 1000;
-            Result result = new DocCapturePro().UploadData(cellno, "BOL", "T12", "", Convert.ToBase64String(TestImages.Png(TestImages.Code(BarcodeFormat.CODE_128, "12345678")).ToArray()));
-            Assert.Equal("OK", result.Title);
-            using (System.Drawing.Bitmap saved = new System.Drawing.Bitmap(@"C:\work\2021\Docs\test file\" + cellno + "_BOL.jpg"))
-                Assert.Equal("12345678", TestImages.Decode(saved));
+            TestUser user = Db.NewUser();
+            string data = Convert.ToBase64String(TestImages.Png(TestImages.Code(BarcodeFormat.CODE_128, "12345678")).ToArray());
+            Assert.Equal(new[] { "OK" }, new DocCapturePro().UploadData(user.Phone, "BOL", "T12", "", data).Detail);
+            Assert.Equal(new[] { "OK" }, new DocCapturePro().UploadData(user.Phone, "POD", "T12", "signed", data).Detail);
+            DataTable dt = Db.Query("SELECT DC_Url FROM Brims.dbo.DocCapture WHERE Asset_ID=?", user.AssetId);
+            Assert.Equal(2, dt.Rows.Count);
+            string folder = string.Join("\\", new DocCapturePro().GetDocumentCapturePath(), DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day) + "\\";
+            foreach (DataRow row in dt.Rows)
+            {
+                Assert.StartsWith(folder, row["DC_Url"].ToString());
+                using (System.Drawing.Bitmap saved = new System.Drawing.Bitmap(row["DC_Url"].ToString()))
+                    Assert.Equal("12345678", TestImages.Decode(saved));
+            }
+
+            int rows = Db.Query("SELECT DC_Url FROM Brims.dbo.DocCapture").Rows.Count;
+            Result result = new DocCapturePro().UploadData("1999999999", "BOL", "T12", "", data);
+            Assert.Equal(new[] { "Permission Denied." }, result.Detail);
+            Assert.Equal(rows, Db.Query("SELECT DC_Url FROM Brims.dbo.DocCapture").Rows.Count);
+
+            result = new DocCapturePro().UploadData(user.Phone, "BOL", "T12", "", "not base64");
+            Assert.Equal("Error", result.Title);
         }
 
         private static string App(TestUser user)

@@ -81,6 +81,13 @@ namespace WcfFrimsLibrary.Tests
             result = new Process().UploadDailyLog("1999999999", data);
             Assert.Equal("Error", result.Title);
             Assert.Equal("Permission Denied.", result.Detail[0]);
+
+            // An entry that the database refuses makes the reply an error, though a later one is written.
+            data = "[{\"AssetId\":" + user.AssetId + ",\"DltId\":4,\"LogTime\":1700000000000,\"Note\":\"" + new string('n', 201) + "\"}," +
+                "{\"AssetId\":" + user.AssetId + ",\"DltId\":5,\"LogTime\":1700000000000,\"Note\":\"rest\"}]";
+            result = new Process().UploadDailyLog(user.Phone, data);
+            Assert.Equal("Error", result.Title);
+            Assert.Equal(1, Db.Query("SELECT DL_Note FROM Brims.dbo.DailyLog WHERE DLT_ID=5 AND Asset_ID=?", user.AssetId).Rows.Count);
         }
 
         [Fact]
@@ -118,6 +125,12 @@ namespace WcfFrimsLibrary.Tests
             result = new Process().FrimsApps(app, para, key.Encryption(256, "4321"));
             Assert.Equal("OK", result.Title);
             Assert.Equal(new[] { "OK" }, result.Detail);
+            Assert.Equal("4321", PinOf(user));
+
+            // A PIN longer than Asset_Pin holds is not written, and the reply says so.
+            result = new Process().FrimsApps(app, para, key.Encryption(256, new string('9', 21)));
+            Assert.Equal("Error", result.Title);
+            Assert.StartsWith("Frims Apps Error: ", result.Detail[0]);
             Assert.Equal("4321", PinOf(user));
 
             // A device id that is not the digit sum of the phone.

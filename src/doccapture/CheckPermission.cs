@@ -19,6 +19,7 @@ namespace WcfFrimsLibrary.doccapture
             {
                 reObj.Title = "Error";
                 reObj.Detail.Add("Permission Denied.");
+                return reObj;
             }
             else
             {
@@ -43,8 +44,7 @@ namespace WcfFrimsLibrary.doccapture
                     return reObj;
                 }
             }
-            // Title is set only on errors, so on success the caller gets a null Title and the
-            // detail "OK". Empty input gets both "Permission Denied." and "OK" in the detail.
+            // Title stays "OK" from the start of Result; success adds the detail "OK".
             reObj.Detail.Add("OK");
             return reObj;
         }

@@ -16,32 +16,9 @@ namespace WcfFrimsLibrary.doccapture
 
         public Result UploadData(string cellno, string type, string unit, string note, string data)
         {
-          string fileName = @"C:\work\2021\Docs\test file\" + cellno + "_"+ type + ".jpg";
-
-           string err = "OK";
-           try
-           {
-           if (Path.GetFileName(fileName.Replace('\\', Path.DirectorySeparatorChar)) != cellno + "_" + type + ".jpg")
-           {
-               throw new ArgumentException("Invalid file name");
-           }
-           var bytes = Convert.FromBase64String(data);
-           using (var imageFile = new System.IO.MemoryStream(bytes))
-     {
-       System.Drawing.Image img = System.Drawing.Image.FromStream(imageFile);
-       img.Save(fileName, System.Drawing.Imaging.ImageFormat.Jpeg);
-     };
-           }
-           catch
-           {
-        	err = "Error: ";
-           }
-
-            return new Result();
+            return Upload(cellno, type, unit, () => UploadDataToDB(type, unit, note, data));
         }
-        
 
-     
         private string UploadDataToDB(string type, string unit, string note, string data)
         {
           string err = "OK";
@@ -190,6 +167,14 @@ namespace WcfFrimsLibrary.doccapture
 
         public Result DocCapture(string cellno, string type, string unit, string note, Stream image)
         {
+            return Upload(cellno, type, unit, () => UploadDataToDB(type, unit, note, image));
+        }
+
+        /// <summary>
+        /// Checks the input and the phone's user, then runs the upload that saves the picture and its row.
+        /// </summary>
+        private Result Upload(string cellno, string type, string unit, Func<string> uploadDataToDB)
+        {
             Result res;
             if (string.IsNullOrEmpty(type) || string.IsNullOrEmpty(unit) || string.IsNullOrEmpty(cellno))
             {
@@ -208,7 +193,7 @@ namespace WcfFrimsLibrary.doccapture
            string err = null;
         	try
             {
-                err = UploadDataToDB(type, unit, note, image);
+                err = uploadDataToDB();
                
             }
             catch (Exception e)

@@ -4,6 +4,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
@@ -52,9 +53,71 @@ namespace FrimsHost
         protected override IDispatchMessageFormatter GetRequestDispatchFormatter(OperationDescription operation, ServiceEndpoint endpoint)
         {
             MessagePartDescription[] parts = operation.Messages[0].Body.Parts.ToArray();
-            if (operation.Behaviors.Find<WebInvokeAttribute>() == null || parts.Any(p => p.Type == typeof(Stream)))
+            if (operation.Behaviors.Find<WebInvokeAttribute>() == null)
                 return base.GetRequestDispatchFormatter(operation, endpoint);
+            if (parts.Any(p => p.Type == typeof(Stream)))
+                return new QueryRequestFormatter(base.GetRequestDispatchFormatter(operation, endpoint), parts);
             return new JsonRequestFormatter(parts);
+        }
+
+        protected override void AddServerErrorHandlers(ServiceEndpoint endpoint, EndpointDispatcher endpointDispatcher)
+        {
+            endpointDispatcher.ChannelDispatcher.ErrorHandlers.Add(new ErrorHandler());
+            base.AddServerErrorHandlers(endpoint, endpointDispatcher);
+        }
+    }
+
+    /// <summary>
+    /// Mono's web HTTP formatter reads a query parameter that the request leaves out from the body, and
+    /// fails; IIS hands the operation null for it, and so does this.
+    /// </summary>
+    public class QueryRequestFormatter : IDispatchMessageFormatter
+    {
+        private readonly IDispatchMessageFormatter inner;
+        private readonly MessagePartDescription[] parts;
+
+        public QueryRequestFormatter(IDispatchMessageFormatter inner, MessagePartDescription[] parts)
+        {
+            this.inner = inner;
+            this.parts = parts;
+        }
+
+        public void DeserializeRequest(Message message, object[] parameters)
+        {
+            Uri to = message.Headers.To;
+            string[] names = to.Query.TrimStart('?').Split('&').Select(q => q.Split('=')[0]).ToArray();
+            MessagePartDescription[] missing = parts.Where(p => p.Type != typeof(Stream) &&
+                !names.Contains(p.Name, StringComparer.OrdinalIgnoreCase)).ToArray();
+            if (missing.Length > 0)
+                message.Headers.To = new Uri(to.AbsoluteUri + (to.Query.Length > 0 ? "&" : "?") + string.Join("&", missing.Select(p => p.Name + "=")));
+            inner.DeserializeRequest(message, parameters);
+            foreach (MessagePartDescription part in missing)
+                parameters[part.Index] = null;
+        }
+
+        public Message SerializeReply(MessageVersion messageVersion, object[] parameters, object result)
+        {
+            throw new NotSupportedException();
+        }
+    }
+
+    /// <summary>
+    /// Mono cannot write the fault of a failed request on the web binding, and the host would end;
+    /// this answers it as status 500 with the error's message, and the host goes on.
+    /// </summary>
+    public class ErrorHandler : IErrorHandler
+    {
+        public bool HandleError(Exception error)
+        {
+            return false;
+        }
+
+        public void ProvideFault(Exception error, MessageVersion version, ref Message fault)
+        {
+            fault = Message.CreateMessage(version, null, (object)error.Message);
+            HttpResponseMessageProperty property = new HttpResponseMessageProperty();
+            property.StatusCode = HttpStatusCode.InternalServerError;
+            fault.Properties.Add(HttpResponseMessageProperty.Name, property);
         }
     }
 
