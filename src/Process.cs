@@ -175,7 +175,7 @@ namespace WcfFrimsLibrary
                 DataProMs prods = new DataProMs();
                 foreach (DailyLogObject info in infoList)
                 {
-                    // A later success keeps the error of an earlier refused entry.
+                    // A refused entry's error stands; the entries after it are still inserted.
                     mError = prods.InsertDailyLogPro(info) ?? mError;
                 }
             }
