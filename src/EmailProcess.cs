@@ -23,7 +23,7 @@ namespace WcfFrimsLibrary
  
             System.Net.Mail.SmtpClient smtpClient = new System.Net.Mail.SmtpClient();
             smtpClient.UseDefaultCredentials = false;
-            smtpClient.Credentials = new System.Net.NetworkCredential("Frims_sms_service@mail.example", "<SMTP_PASSWORD>");
+            smtpClient.Credentials = new System.Net.NetworkCredential("Frims_sms_service@mail.example", System.Configuration.ConfigurationManager.AppSettings["SmsMailPassword"]);
             smtpClient.Port = 587;
             smtpClient.Host = "smtp.office365.com";
             smtpClient.DeliveryMethod = System.Net.Mail.SmtpDeliveryMethod. Network;

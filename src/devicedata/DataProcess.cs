@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Collections.Generic;
 using System.Web.Script.Serialization;
 using System.Data.Odbc;
@@ -59,7 +60,7 @@ namespace WcfFrimsLibrary.devicedata
             try
             {
                 List<DataObject> dataList = GetDataList(data);
-                using (OdbcConnection con = new OdbcConnection("Driver={SQL Server};Server=db.example;Database=Brims;UID=sa;PWD=<password>;"))
+                using (OdbcConnection con = new OdbcConnection(ConfigurationManager.ConnectionStrings["db"].ConnectionString))
                 {
                     try
                     {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.IO;
 using System.Net.Mail;
 using System.Net;
@@ -52,7 +53,7 @@ namespace WcfFrimsLibrary.devicedata
 
         private string Url = "smtp.office365.com";
         private string FromEmail = "services@fleet.example";
-        private string Pswd = "<password>";
+        private string Pswd = ConfigurationManager.AppSettings["FileMailPassword"];
         private string Body = "Test";
         
         private const string FILE_LIST_PATH = @"E:\brimswebservice\server\uploadfilelist";

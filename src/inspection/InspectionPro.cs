@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data.Odbc;
@@ -29,7 +30,7 @@ namespace WcfFrimsLibrary.inspection
             String str = "SELECT * FROM Brims.dbo.InspectionItem";
             DataProMs prom = new DataProMs();
             DataTable dtb;
-            String rst = prom.GetData("Driver={SQL Server};Server=dbserver.example;Database=Brims;UID=sa;PWD=<password>;", str, out dtb);
+            String rst = prom.GetData(ConfigurationManager.ConnectionStrings["dbserver"].ConnectionString, str, out dtb);
             if (rst != null)
             {
                 result.Title = "Error";
@@ -123,7 +124,7 @@ namespace WcfFrimsLibrary.inspection
             }
             try
             {
-                String connStr = "Driver={SQL Server};Server=dbserver.example;Database=Brims;UID=sa;PWD=<password>;";
+                String connStr = ConfigurationManager.ConnectionStrings["dbserver"].ConnectionString;
                 using (OdbcConnection conn = new OdbcConnection(connStr))
                 {
                     try
@@ -279,7 +280,7 @@ namespace WcfFrimsLibrary.inspection
             }
             try
             {
-                String connStr = "Driver={SQL Server};Server=dbserver.example;Database=Brims;UID=sa;PWD=<password>;";
+                String connStr = ConfigurationManager.ConnectionStrings["dbserver"].ConnectionString;
                 using (OdbcConnection conn = new OdbcConnection(connStr))
                 {
                     try

@@ -1,7 +1,9 @@
+using System.Configuration;
+
 namespace WcfFrimsLibrary.order
 {
     /// <summary>
-    /// Shared messages and ODBC connection strings. db_con and db2_con select which constant
+    /// Shared messages and the ODBC connection strings of the settings. db_con and db2_con select which configured
     /// strings are used as the current connections.
     /// </summary>
     public class Constant
@@ -22,12 +24,12 @@ namespace WcfFrimsLibrary.order
         public const string MSG_MSG_NO_CORRECT = "The message data structure is not correct!";
         public const string MSG_ORDER_NO_CORRECT = "The order update data structure is not correct!";
 
-        public const string db1 = "Driver={SQL Server};Server=brims.example\\SQLEXPRESS;Database=Brims;UID=sa;PWD=PASSWORD_PLACEHOLDER;";
-        public const string db3 = "Driver={SQL Server};Server=brims-data.example;Database=Brims;UID=sa;PWD=PASSWORD_PLACEHOLDER;";
+        public static readonly string db1 = ConfigurationManager.ConnectionStrings["db1"].ConnectionString;
+        public static readonly string db3 = ConfigurationManager.ConnectionStrings["db3"].ConnectionString;
 
-        public const string db_frims = "Driver={SQL Server};Server=frims-data.example;Database=Brims;UID=sa;PWD=PASSWORD_PLACEHOLDER;";
-        public const string db2_1 = "Driver={iSeries Access ODBC DRIVER};System=10.10.10.202;DSN=AS400;UID=DBUSER1;PWD=PASSWORD_PLACEHOLDER;Protocol=TCPIP";
-        public const string db2_2 = "Driver={iSeries Access ODBC DRIVER};System=10.10.10.202;DSN=AS400;UID=DBUSER2;PWD=PASSWORD_PLACEHOLDER;Protocol=TCPIP";
+        public static readonly string db_frims = ConfigurationManager.ConnectionStrings["db_frims"].ConnectionString;
+        public static readonly string db2_1 = ConfigurationManager.ConnectionStrings["db2_1"].ConnectionString;
+        public static readonly string db2_2 = ConfigurationManager.ConnectionStrings["db2_2"].ConnectionString;
 
         /// <summary>
         /// Static and mutable, so the value is shared by every caller in the process.

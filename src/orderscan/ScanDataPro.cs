@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -115,7 +116,7 @@ namespace WcfFrimsLibrary.orderscan
         {
             List<String> reOrd = new List<String>();
             String msg = null;
-            String connStr = "Driver={SQL Server};Server=dbserver.example;Database=Brims;UID=sa;PWD=<password>;";
+            String connStr = ConfigurationManager.ConnectionStrings["dbserver"].ConnectionString;
             using (OdbcConnection conn = new OdbcConnection(connStr))
             {
                 try

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Collections.Generic;
 using System.Data;
 using System.Web.Script.Serialization;
@@ -24,7 +25,7 @@ namespace WcfFrimsLibrary.ordersubmit
             String str = sql.GetOrdSubmitItemSql(Pin);
             DataProMs prom = new DataProMs();
             DataTable dtb;
-            String connStr = "Driver={SQL Server};Server=dbserver.example;Database=Brims;UID=sa;PWD=<password>;";
+            String connStr = ConfigurationManager.ConnectionStrings["dbserver"].ConnectionString;
             String rst = prom.GetData(connStr, str, out dtb);
             if (rst != null)
             {

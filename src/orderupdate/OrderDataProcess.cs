@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Odbc;
@@ -75,7 +76,7 @@ namespace WcfFrimsLibrary.orderupdate
             List<String> err_list = new List<String>();
             String err_info = null;
 
-            String dbCon = "Driver={SQL Server};Server=db-server.example;Database=Brims;UID=<db-user>;PWD=<db-password>;";
+            String dbCon = ConfigurationManager.ConnectionStrings["db_server_order"].ConnectionString;
             using (OdbcConnection conn = new OdbcConnection(dbCon))
             {	// 連線資料庫
                 try
@@ -109,7 +110,7 @@ namespace WcfFrimsLibrary.orderupdate
             List<String> err_list = new List<String>();
             String err_info = null;
 
-            String dbCon = "Driver={SQL Server};Server=db-server.example;Database=Brims;UID=<db-user>;PWD=<db-password>;";
+            String dbCon = ConfigurationManager.ConnectionStrings["db_server_order"].ConnectionString;
             using (OdbcConnection conn = new OdbcConnection(dbCon))
             {	// 連線資料庫
                 try

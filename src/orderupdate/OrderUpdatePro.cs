@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Linq;
 using System.Text;
 using System.Data.Odbc;
@@ -67,7 +68,7 @@ namespace WcfFrimsLibrary.orderupdate
             String reStr = null;
             try
             {
-                String connStr = "Driver={SQL Server};Server=dbserver.example;Database=Brims;UID=sa;PWD=<password>;";
+                String connStr = ConfigurationManager.ConnectionStrings["dbserver"].ConnectionString;
                 using (OdbcConnection conn = new OdbcConnection(connStr))
                 {
                     try
@@ -136,7 +137,7 @@ namespace WcfFrimsLibrary.orderupdate
             String reStr = null;
             try
             {
-                String connStr = "Driver={SQL Server};Server=dbserver.example;Database=Brims;UID=sa;PWD=<password>;";
+                String connStr = ConfigurationManager.ConnectionStrings["dbserver"].ConnectionString;
                 using (OdbcConnection conn = new OdbcConnection(connStr))
                 {
                     try

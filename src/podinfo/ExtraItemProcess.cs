@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
@@ -28,7 +29,7 @@ namespace WcfFrimsLibrary.podinfo
         public string UploadData(string cellno, ExtraDataObj obj)
         {
             string strErr = null;
-            using (OdbcConnection conn = new OdbcConnection("Driver={SQL Server};Server=db-server.example;Database=Brims;UID=sa;PWD=YOUR_PASSWORD;"))
+            using (OdbcConnection conn = new OdbcConnection(ConfigurationManager.ConnectionStrings["db_server"].ConnectionString))
             {
                 try
                 {

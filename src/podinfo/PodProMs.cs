@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Collections.Generic;
 using System.Drawing.Imaging;
 using System.Data.Odbc;
@@ -13,7 +14,7 @@ namespace WcfFrimsLibrary.podinfo
     /// </summary>
     public class PodProMs
     {
-        private string connstrp = @"Driver={SQL Server};Server=webserver.example\SQLEXPRESS;UID=sa;PWD=PASSWORD_PLACEHOLDER;DATABASE=TrackAndTrace";
+        private string connstrp = ConfigurationManager.ConnectionStrings["trackandtrace"].ConnectionString;
 
         /// <summary>
         /// Runs no query: always returns null with an empty list, so callers cannot tell it apart
@@ -89,7 +90,7 @@ namespace WcfFrimsLibrary.podinfo
         public string UploadMockup(MockupObject obj, BasicUserInfo userObj, string extra)
         {
             string result = null;
-            string connstr = "Driver={SQL Server};Server=frims-data.example;Database=Brims;UID=sa;PWD=PASSWORD_PLACEHOLDER;";
+            string connstr = ConfigurationManager.ConnectionStrings["db_frims"].ConnectionString;
             using (OdbcConnection conn = new OdbcConnection(connstr))
             {
                 OdbcCommand cmd = null;

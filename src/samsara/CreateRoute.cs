@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Net;
 using System.IO;
 
@@ -122,7 +123,7 @@ namespace WcfFrimsLibrary.samsara
             string strSQL = "SELECT * FROM Brims.dbo.SamsaraInfo WHERE Company='" + EscapeSql(company) + "' AND [Order]='" + EscapeSql(order) + "'";
 
             DataProMs mDb = new DataProMs();
-            strErr = mDb.GetData("Driver={SQL Server};Server=db-server.example;Database=Brims;UID=sa;PWD=YOUR_PASSWORD;", strSQL, out dt);
+            strErr = mDb.GetData(ConfigurationManager.ConnectionStrings["db_server"].ConnectionString, strSQL, out dt);
             return strErr;
         }
 
@@ -132,7 +133,7 @@ namespace WcfFrimsLibrary.samsara
             string strSQL = "UPDATE Brims.dbo.SamsaraInfo SET Sent=1 WHERE Company='" + EscapeSql(mInfo.Company) + "' AND [Order]='" + EscapeSql(mInfo.Order) + "'";
 
             DataProMs mDb = new DataProMs();
-            strErr = mDb.SetData("Driver={SQL Server};Server=db-server.example;Database=Brims;UID=sa;PWD=YOUR_PASSWORD;", strSQL);
+            strErr = mDb.SetData(ConfigurationManager.ConnectionStrings["db_server"].ConnectionString, strSQL);
             return strErr;
         }
 

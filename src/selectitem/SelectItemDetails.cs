@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Data;
 using Encryption.Keys;
 
@@ -65,7 +66,7 @@ namespace WcfFrimsLibrary.selectitem
             String err = null;
             DataProMs dbObj = new DataProMs();
             DataTable retData;
-            err = dbObj.GetData("Driver={SQL Server};Server=FRIMS-DATA;Database=Brims;UID=sa;PWD=<password>;", sql, out retData);
+            err = dbObj.GetData(ConfigurationManager.ConnectionStrings["frims_data"].ConnectionString, sql, out retData);
             if (err != null)
             {
                 retObj.Title = "Error";

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Linq;
 using System.Text;
 using WcfFrimsLibrary.devicedata;
@@ -195,7 +196,7 @@ namespace WcfFrimsLibrary.shortmsg
 			String err = null;
 			DataProMs dbMs = new DataProMs();
 			long val;
-			err = dbMs.InsertData("Driver={SQL Server};Server=FRIMS-DATA;Database=Brims;UID=sa;PWD=<password>;", sql, out val);
+			err = dbMs.InsertData(ConfigurationManager.ConnectionStrings["frims_data"].ConnectionString, sql, out val);
 			if (err != null)
 			{
 				retObj = new Result();

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Data;
 
 namespace WcfFrimsLibrary.shortmsg
@@ -99,7 +100,7 @@ namespace WcfFrimsLibrary.shortmsg
 			String err = null;
 			DataTable retData;
 			DataProMs dbObj = new DataProMs();
-			err = dbObj.GetData("Driver={SQL Server};Server=FRIMS-DATA;Database=Brims;UID=sa;PWD=<password>;", sql, out retData);
+			err = dbObj.GetData(ConfigurationManager.ConnectionStrings["frims_data"].ConnectionString, sql, out retData);
 			if (err != null)
 			{
 				retObj = new Result();
@@ -149,7 +150,7 @@ namespace WcfFrimsLibrary.shortmsg
 							"WHERE ID='" + SqlText(rid) + "'";
 
 			DataProMs dbObj = new DataProMs();
-			dbObj.SetData("Driver={SQL Server};Server=FRIMS-DATA;Database=Brims;UID=sa;PWD=<password>;", sql);
+			dbObj.SetData(ConfigurationManager.ConnectionStrings["frims_data"].ConnectionString, sql);
 		}
 
 		private static String SqlText(String value)

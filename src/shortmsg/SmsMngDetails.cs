@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data;
@@ -69,7 +70,7 @@ namespace WcfFrimsLibrary.shortmsg
 			String err = null;
 			DataProMs dbObj = new DataProMs();
 			DataTable retData;
-			err = dbObj.GetData("Driver={SQL Server};Server=FRIMS-DATA;Database=Brims;UID=sa;PWD=<password>;", sql, out retData);
+			err = dbObj.GetData(ConfigurationManager.ConnectionStrings["frims_data"].ConnectionString, sql, out retData);
 			if (err != null)
 			{
 				retObj.Title = "Error";
@@ -184,7 +185,7 @@ namespace WcfFrimsLibrary.shortmsg
 			
 			DataProMs dbObj = new DataProMs();
             DataTable retData;
-			err = dbObj.GetData("Driver={SQL Server};Server=FRIMS-DATA;Database=Brims;UID=sa;PWD=<password>;", sql, out retData);
+			err = dbObj.GetData(ConfigurationManager.ConnectionStrings["frims_data"].ConnectionString, sql, out retData);
 			if (err != null)
 			{
                 return err;

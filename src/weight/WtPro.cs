@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Data.Odbc;
 using System.Web.Script.Serialization;
 
@@ -55,7 +56,7 @@ namespace WcfFrimsLibrary.weight
                             "(Cust_ID, WT_Phone, WT_Guid, WT_ProNo, WT_Pcs, WT_Skid, WT_Wgt, WT_Terminal, WT_User, WT_Status, WT_AddDate, WT_AddTime) VALUES " +
                             "(?,?,?,?,?,?,?,?,?,?,?,?)";
 
-            using (OdbcConnection dbCon = new OdbcConnection("Driver={SQL Server};Server=FRIMS-DATA;Database=Brims;UID=sa;PWD=<password>;"))
+            using (OdbcConnection dbCon = new OdbcConnection(ConfigurationManager.ConnectionStrings["frims_data"].ConnectionString))
             {
                 try
                 {
