@@ -126,6 +126,9 @@ namespace WcfFrimsLibrary.Tests
 
             result = UploadOrder(user, "NoSuchMethod", data);
             Assert.Contains("Cannot find suitable method.", result.Detail[0]);
+
+            result = UploadOrder(user, "OrdSttSbm", data + "\n");
+            Assert.Contains("Order Update Status Data format Error.", result.Detail[0]);
         }
 
         [Fact]
@@ -175,11 +178,11 @@ namespace WcfFrimsLibrary.Tests
             TestUser user = Db.NewUser();
             string proNo = "M" + Db.NewId();
             podinfo.ProInfoProcess pro = new podinfo.ProInfoProcess();
-            Assert.Equal("OK", pro.UploadMockup(user.Phone, "{\"ProNo\":\"" + proNo + "\",\"Receiver\":\"Lee\",\"SignPath\":\"C:\\sign\\1.png\"}", "x").Title);
-            Assert.Equal("OK", pro.UploadMockup(user.Phone, "{\"ProNo\":\"" + proNo + "\",\"Receiver\":\"Kim\",\"ArriveTime\":\"101500\"}", null).Title);
+            Assert.Equal("OK", pro.UploadMockup(user.Phone, "{\"ProNo\":\"" + proNo + "\",\"Receiver\":\"Lee\",\"SignPath\":\"C:\\\\sign\\\\1.png\"}", "x").Title);
+            Assert.Equal("OK", pro.UploadMockup(user.Phone, "{\"ProNo\":\"" + proNo + "\",\"Receiver\":\"Kim \\\"K\\\"\",\"ArriveTime\":\"101500\"}", null).Title);
             DataTable dt = Db.Query("SELECT Receiver, CId, CellNo, ExtraData, ArriveTime FROM Brims.dbo.Mockup WHERE ProNo=?", proNo);
             Assert.Equal(1, dt.Rows.Count);
-            Assert.Equal("Kim", dt.Rows[0]["Receiver"]);
+            Assert.Equal("Kim \"K\"", dt.Rows[0]["Receiver"]);
             Assert.Equal(user.CustId.ToString(), dt.Rows[0]["CId"]);
             Assert.Equal(user.Phone, dt.Rows[0]["CellNo"]);
             Assert.Equal("", dt.Rows[0]["ExtraData"]);
@@ -190,9 +193,9 @@ namespace WcfFrimsLibrary.Tests
         {
             TestUser user = Db.NewUser();
             string proNo = "E" + Db.NewId();
-            Result result = new podinfo.ProInfoProcess().UploadMockupExtrSvcData(user.Phone, "{\"ProNo\":\"" + proNo + "\",\"ExtraData\":[{\"Id\":\"5\",\"Data\":\"30\"}]}");
+            Result result = new podinfo.ProInfoProcess().UploadMockupExtrSvcData(user.Phone, "{\"ProNo\":\"" + proNo + "\",\"ExtraData\":[{\"Id\":\"5\",\"Data\":\"3\\\"0\"}]}");
             Assert.Equal("OK", result.Title);
-            Assert.Equal("[{\"Id\":\"5\",\"Data\":\"30\"}]", Db.Query("SELECT ExtraData FROM Brims.dbo.MockupExtraData WHERE ProNo=?", proNo).Rows[0][0]);
+            Assert.Equal("[{\"Id\":\"5\",\"Data\":\"3\\\"0\"}]", Db.Query("SELECT ExtraData FROM Brims.dbo.MockupExtraData WHERE ProNo=?", proNo).Rows[0][0]);
         }
 
         [Fact]

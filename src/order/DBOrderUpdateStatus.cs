@@ -6,6 +6,7 @@ using System.Data;
 using System.Data.Odbc;
 using System.Text.RegularExpressions;
 using System.Xml;
+using System.Web;
 
 namespace WcfFrimsLibrary.order
 {
@@ -56,7 +57,11 @@ namespace WcfFrimsLibrary.order
                     {
                         string[] subs = vs[k].Split(',');
                         SubmitDatas subData = new SubmitDatas();
-                        subData.osiId = Convert.ToInt64(subs[0]);
+                        if (subs.Length < 2 || !long.TryParse(subs[0], out subData.osiId))
+                        {
+                            err_list.Add("{\"Key\":\"DATA\",\"Id\":\"0\",\"Msg\":\"Order Update Status Data format Error.\"}");
+                            continue;
+                        }
                         subData.strValue = subs[1];
                         if (subs.Length > 2)
                         {
@@ -134,7 +139,8 @@ namespace WcfFrimsLibrary.order
                     {
                         string strSql = GetUpdateOrderStatusSql(obj);
                         cmd = new OdbcCommand(strSql, conn);
-                        cmd.ExecuteNonQuery();
+                        if (strSql != null)
+                            cmd.ExecuteNonQuery();
                         cmd.Dispose();
                         obj.updated = 1;
 
@@ -148,7 +154,7 @@ namespace WcfFrimsLibrary.order
                     }
                     catch (Exception e)
                     {
-                        err_list.Add("{\"Key\":\"DB\",\"Id\":\"" + obj.id + "\",\"Msg\":\"" + e.Message + "\"}");
+                        err_list.Add("{\"Key\":\"DB\",\"Id\":\"" + HttpUtility.JavaScriptStringEncode(obj.id) + "\",\"Msg\":\"" + HttpUtility.JavaScriptStringEncode(e.Message) + "\"}");
                     }
                     finally
                     {
@@ -256,6 +262,11 @@ namespace WcfFrimsLibrary.order
                             sb.Append("OD_SubStatus='1', OD_Arrived='");
                             sb.Append(dtUpdate.ToString("yyyy-MM-dd HH:mm:ss"));
                             SetLatterHalfStatusSql(obj, sb, dtUpdate, dtSend);
+                        }
+                        else
+                        {
+                            // No step is flagged: the order has nothing to update.
+                            return null;
                         }
                     }
                 }
@@ -366,7 +377,7 @@ namespace WcfFrimsLibrary.order
             }
             catch (Exception e)
             {
-                err_list.Add("{\"Key\":\"DB\",\"Id\":\"0\",\"Msg\":\"" + e.Message + "\"}");
+                err_list.Add("{\"Key\":\"DB\",\"Id\":\"0\",\"Msg\":\"" + HttpUtility.JavaScriptStringEncode(e.Message) + "\"}");
             }
         }
     }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Web;
 
 namespace WcfFrimsLibrary.order
 {
@@ -61,7 +62,7 @@ namespace WcfFrimsLibrary.order
                     strA = this.InsertExtrSvcPro(conn, obj);
                     if (strA != null)
                     {
-                        reslst.Add("{\"Key\":\"DB\",\"Id\":\"" + obj.OrderId + "\",\"Msg\":\"" + strA + "\"}");
+                        reslst.Add("{\"Key\":\"DB\",\"Id\":\"" + HttpUtility.JavaScriptStringEncode(obj.OrderId) + "\",\"Msg\":\"" + strA + "\"}");
                         
                     }
                 }

@@ -60,7 +60,8 @@ namespace WcfFrimsLibrary.order
                     if (obj.updated == 1)
                     {
                         String updateStr = GetUpdateOrderStatusSqlForAS400(obj);
-                        SaveString(conn, cid, updateStr);
+                        if (updateStr != null)
+                            SaveString(conn, cid, updateStr);
 
                        
                         // Extra item values are queued only when the order is completed and has at
@@ -277,8 +278,7 @@ namespace WcfFrimsLibrary.order
                         }
                         else
                         {
-                            // If no flag is set, only "update FRIMS.QORDS set " is returned, and
-                            // it is still queued.
+                            // If no flag is set, there is nothing to update and null is returned.
                             if (obj.arrived == "1")
                             {
                                 sb.Append("QARVDT='");
@@ -288,6 +288,10 @@ namespace WcfFrimsLibrary.order
                                 SetLatterHalfStatus(obj, sb);
                                 sb.Append(" and QARVTM='0'");
                             } 
+                            else
+                            {
+                                return null;
+                            }
                         }
                     }
                 }

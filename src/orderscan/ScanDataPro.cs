@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Web.Script.Serialization;
 using System.Data.Odbc;
+using System.Web;
 
 namespace WcfFrimsLibrary.orderscan
 {
@@ -69,8 +70,7 @@ namespace WcfFrimsLibrary.orderscan
                     return reObj;
                 }
 
-                // A data string that is not a valid JSON array throws here, outside any catch in
-                // this method.
+                // A data string that is not a valid JSON array comes back as a format error.
                 List<String> msgs = UploadScanData(data);
                 reObj = pro.GetResult(msgs, "OK");
             }
@@ -103,7 +103,15 @@ namespace WcfFrimsLibrary.orderscan
 
         private List<String> UploadScanData(String data)
         {
-            List<ScanDataObj> objs = GetScanData(data);
+            List<ScanDataObj> objs;
+            try
+            {
+                objs = GetScanData(data);
+            }
+            catch
+            {
+                return new List<String> { "{\"Key\":\"DATA\",\"Id\":\"0\",\"Msg\":\"Input Data is wrong format.\"}" };
+            }
             List<String> msgs = SaveOrderUpdateInBrims(objs);
             return msgs;
         }
@@ -147,9 +155,7 @@ namespace WcfFrimsLibrary.orderscan
                     }
                     catch (Exception exc)
                     {
-                        // The exception text is inserted without escaping, so a quote in it gives
-                        // malformed JSON.
-                        reOrd.Add("{\"Key\":\"DB\",\"Id\":\"" + obj.Qsaord + "\",\"Msg\":\"" + exc.Message + "\"}");
+                        reOrd.Add("{\"Key\":\"DB\",\"Id\":\"" + HttpUtility.JavaScriptStringEncode(obj.Qsaord) + "\",\"Msg\":\"" + HttpUtility.JavaScriptStringEncode(exc.Message) + "\"}");
                     }
                     finally
                     {

@@ -41,7 +41,7 @@ namespace WcfFrimsLibrary.ordersubmit
             }
             reObj.Title = "OK";
 
-            String ordType = "";
+            String ordType = null;
             List<List<SubmitItemObj>> sublist = new List<List<SubmitItemObj>>();
             List<SubmitItemObj> list = new List<SubmitItemObj>();
             // Rows are grouped only where OSI_OrderType changes from the previous row. If the
@@ -49,9 +49,8 @@ namespace WcfFrimsLibrary.ordersubmit
             foreach (DataRow dr in dtb.Rows)
             {
                 SubmitItemObj obj = GetOrdSubmitItem(dr);
-                // ordType starts empty, so the first row always opens a group, unless its own type
-                // is empty too. In that case the list made before the loop is never added to
-                // sublist and its rows are lost.
+                // ordType starts null, so the first row always opens a group, even when its own
+                // type is empty.
                 if (obj.OSI_OrderType != ordType)
                 {
                     ordType = obj.OSI_OrderType;

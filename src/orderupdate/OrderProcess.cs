@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Web;
 
 namespace WcfFrimsLibrary.orderupdate
 {
@@ -105,7 +106,7 @@ namespace WcfFrimsLibrary.orderupdate
 
             if (msg != null)
             {
-                err_list.Add("{\"Key\":\"DB\",\"Id\":\"0\",\"Msg\":\"" + msg + "\"}");
+                err_list.Add("{\"Key\":\"DB\",\"Id\":\"0\",\"Msg\":\"" + HttpUtility.JavaScriptStringEncode(msg) + "\"}");
             }
             else
             {

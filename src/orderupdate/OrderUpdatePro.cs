@@ -83,15 +83,15 @@ namespace WcfFrimsLibrary.orderupdate
                             long lngOrd = Convert.ToInt64(ord);
                             String str = GetOrdGetQL(lngOrd, utc);
                             OdbcCommand cmd = null;
-                            // A failing insert is swallowed so the other ids still get their rows,
-                            // but the caller is not told which ones failed.
+                            // A failing insert does not stop the other ids; its message is returned.
                             try
                             {
                                 cmd = new OdbcCommand(str, conn);
                                 cmd.ExecuteNonQuery();
                             }
-                            catch
+                            catch (Exception exc)
                             {
+                                reStr = exc.Message;
                             }
                             finally
                             {
@@ -130,7 +130,7 @@ namespace WcfFrimsLibrary.orderupdate
 
         /// <summary>
         /// Same flow as UploadGetOrderData, but it writes to the delete-time table; the same rules
-        /// on bad ids and swallowed failures apply.
+        /// on bad ids and failed inserts apply.
         /// </summary>
         public String UploadDeleteOrderData(String data)
         {
@@ -155,8 +155,9 @@ namespace WcfFrimsLibrary.orderupdate
                                 cmd = new OdbcCommand(str, conn);
                                 cmd.ExecuteNonQuery();
                             }
-                            catch
+                            catch (Exception exc)
                             {
+                                reStr = exc.Message;
                             }
                             finally
                             {

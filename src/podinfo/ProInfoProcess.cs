@@ -89,12 +89,10 @@ namespace WcfFrimsLibrary.podinfo
 
             try
             {
-                
-                string newData = data.Replace("\\", "\\\\");
                 result = new Result();
 
                 JavaScriptSerializer javaScriptSerializer = new JavaScriptSerializer();
-                MockupObject jsonObj = javaScriptSerializer.Deserialize<MockupObject>(newData);
+                MockupObject jsonObj = javaScriptSerializer.Deserialize<MockupObject>(data);
 
                 
                 PodProMs mDb = new PodProMs();
@@ -131,11 +129,10 @@ namespace WcfFrimsLibrary.podinfo
 
             try
             {
-                string newData = data.Replace("\\", "\\\\");
                 result = new Result();
 
                 JavaScriptSerializer javaScriptSerializer = new JavaScriptSerializer();
-                ExtraDataObj jsonObj = javaScriptSerializer.Deserialize<ExtraDataObj>(newData);
+                ExtraDataObj jsonObj = javaScriptSerializer.Deserialize<ExtraDataObj>(data);
 
                 ExtraItemProcess extraProc = new ExtraItemProcess();
                 strErr = extraProc.UploadData(cellno, jsonObj);
