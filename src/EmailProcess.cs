@@ -15,7 +15,6 @@ namespace WcfFrimsLibrary
             string mError = null;
             //define the sender and recipeinets
             System.Net.Mail.MailMessage msg = new System.Net.Mail.MailMessage();
-            msg.To.Add(new System.Net.Mail.MailAddress(mToAddress));
             msg.From = new System.Net.Mail.MailAddress("Frims_sms_service@mail.example", "Frims_sms_service");
             msg.Subject = "Test Mail";
             msg.Body = mBody;
@@ -30,6 +29,7 @@ namespace WcfFrimsLibrary
             smtpClient.EnableSsl = true;
             try
             {
+                msg.To.Add(new System.Net.Mail.MailAddress(mToAddress));
                 smtpClient.Send(msg);
             }
             catch (Exception ex)
@@ -37,6 +37,11 @@ namespace WcfFrimsLibrary
                 // Any send failure, including a bad recipient address, is reduced to its message
                 // text here.
                 mError = ex.Message;
+            }
+            finally
+            {
+                msg.Dispose();
+                smtpClient.Dispose();
             }
 
             // Null means the message was handed to the server; a non-null string is the failure

@@ -67,6 +67,11 @@ namespace WcfFrimsLibrary.Tests
             Assert.Equal("it's signed", dt.Rows[0]["DC_Note"]);
             Assert.Equal(image, File.ReadAllBytes(dt.Rows[0]["DC_Url"].ToString()));
 
+            // The note may be left out.
+            result = new DocCapturePro().DocCapture(user.Phone, "POD", "T12", null, new MemoryStream(image));
+            Assert.Equal("OK", result.Title);
+            Assert.Equal("", Db.Query("SELECT DC_Note FROM Brims.dbo.DocCapture WHERE Asset_ID=? AND DC_Type='POD'", user.AssetId).Rows[0][0]);
+
             result = new DocCapturePro().DocCapture(user.Phone, "BOL", "", "", new MemoryStream(image));
             Assert.Equal("Input Data contain null or empty.", result.Detail[0]);
         }

@@ -69,6 +69,7 @@ namespace WcfFrimsLibrary.Tests
         {
             string body = "<b>code " + Db.NewId() + "</b>";
             Assert.Null(EmailProcess.SendEmail("driver@fleet.example", body));
+            Assert.NotNull(EmailProcess.SendEmail("driver at fleet.example", body));
             Dictionary<string, object> mail = WaitForMail(m => ((string)m["body"]).Contains(body));
             Assert.Equal(587, mail["port"]);
             Assert.Equal(true, mail["tls"]);
@@ -101,7 +102,7 @@ namespace WcfFrimsLibrary.Tests
             TestUser user = Db.NewUser();
             // DC_Type holds 20 characters; the insert of a longer type fails.
             Result result = new DocCapturePro().DocCapture(user.Phone, new string('T', 30), "T12", "", new MemoryStream(new byte[] { 1, 2, 3 }));
-            Assert.Equal("OK", result.Title);
+            Assert.Equal("Error", result.Title);
             Dictionary<string, object> mail = WaitForMail(m => (string)m["subject"] == "FRIMS Wcf Error (AssetId: " + user.AssetId + ")");
             Assert.StartsWith("Fatal Error(DocCapturePro): ", (string)mail["body"]);
             Assert.Equal(new[] { "support@itdesk.example" }, Rcpt(mail));
@@ -144,6 +145,19 @@ namespace WcfFrimsLibrary.Tests
             for (int i = 0; i < 100 && post.JsonResponse == null; i++)
                 Thread.Sleep(100);
             Assert.Equal("Async", Json.Deserialize<Route_Prove>(post.JsonResponse).name);
+
+            // A refused post is logged; the process goes on.
+            string url = ROUTES_URL + "/none/" + Db.NewId(), err = null, logged = "";
+            HttpProAsync refused = new HttpProAsync { Url = url, JsonContent = "{}" };
+            refused.PostQuery();
+            for (int i = 0; i < 100 && !logged.Contains(url); i++)
+            {
+                Thread.Sleep(100);
+                string logFile = Log.GetLogFileName(ref err);
+                logged = File.Exists(logFile) ? File.ReadAllText(logFile) : "";
+            }
+            Assert.Contains("Error - Post Query " + url + " : The remote server returned an error: (404) Not Found.", logged);
+            Assert.Null(refused.JsonResponse);
         }
 
         private static string Decrypt(Dictionary<string, object> mail)

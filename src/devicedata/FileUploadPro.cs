@@ -105,8 +105,8 @@ namespace WcfFrimsLibrary.devicedata
                 {
                     using (var imageFile = new System.IO.MemoryStream(filearray))
                     {
-                        System.Drawing.Image img = System.Drawing.Image.FromStream(imageFile);
-                        img.Save(fileName, System.Drawing.Imaging.ImageFormat.Jpeg);
+                        using (System.Drawing.Image img = System.Drawing.Image.FromStream(imageFile))
+                            img.Save(fileName, System.Drawing.Imaging.ImageFormat.Jpeg);
                     };
                 }
                 else
@@ -280,15 +280,17 @@ namespace WcfFrimsLibrary.devicedata
                 mail.Body = strBody;
                 mail.IsBodyHtml = true;
 
-                var smtp = new SmtpClient();
-                smtp.UseDefaultCredentials = false;
-                smtp.Credentials = new NetworkCredential(FromEmail, Pswd);
-                smtp.Port = 587;
-                smtp.Host = Url;
-                smtp.DeliveryMethod = SmtpDeliveryMethod.Network;
-                smtp.EnableSsl = true;
+                using (var smtp = new SmtpClient())
+                {
+                    smtp.UseDefaultCredentials = false;
+                    smtp.Credentials = new NetworkCredential(FromEmail, Pswd);
+                    smtp.Port = 587;
+                    smtp.Host = Url;
+                    smtp.DeliveryMethod = SmtpDeliveryMethod.Network;
+                    smtp.EnableSsl = true;
 
-                smtp.Send(mail);
+                    smtp.Send(mail);
+                }
                 Thread.Sleep(200);
 				res = true;
             }
@@ -325,9 +327,8 @@ namespace WcfFrimsLibrary.devicedata
                 mail.Subject = strSubject;
                 mail.Body = strBody;
 
-                var smtp = new SmtpClient("smtp.office.example");
-
-                smtp.Send(mail);
+                using (var smtp = new SmtpClient("smtp.office.example"))
+                    smtp.Send(mail);
                 Thread.Sleep(200);
                 res = true;
             }

@@ -40,6 +40,7 @@ namespace WcfFrimsLibrary.doccapture
             }
             catch (Exception ce)
             {
+                err = "Error: " + ce.Message;
                 order.Constant.msg = ce.Message;
                 EmailNotice.Send(userObj.Asset_ID, "Fatal Error(DocCapturePro): " + ce.Message);
             }
@@ -74,8 +75,8 @@ namespace WcfFrimsLibrary.doccapture
                 var bytes = Convert.FromBase64String(data);
                 using (var imageFile = new System.IO.MemoryStream(bytes))
                 {
-                    System.Drawing.Image img = System.Drawing.Image.FromStream(imageFile);
-                    img.Save(fileName, System.Drawing.Imaging.ImageFormat.Jpeg);
+                    using (System.Drawing.Image img = System.Drawing.Image.FromStream(imageFile))
+                        img.Save(fileName, System.Drawing.Imaging.ImageFormat.Jpeg);
                 };
             }
             catch
@@ -138,7 +139,7 @@ namespace WcfFrimsLibrary.doccapture
 
         private string GetInsertImgAsFileSql(string type, string unit, string note, string strFn)
         {
-            string n = note;
+            string n = note ?? "";
             string u = unit;
             string t = type == null ? null : type.Replace("'", "''");
             if (n.Length > 99) n = n.Substring(0, 99);
@@ -237,6 +238,7 @@ namespace WcfFrimsLibrary.doccapture
             }
             catch (Exception ce)
             {
+                err = "Error: " + ce.Message;
                 order.Constant.msg = ce.Message;
                 EmailNotice.Send(userObj.Asset_ID, "Fatal Error(DocCapturePro): " + ce.Message);
             }

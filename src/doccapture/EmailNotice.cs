@@ -25,8 +25,8 @@ namespace WcfFrimsLibrary.doccapture
                 mail.To.Add(new MailAddress("support@itdesk.example"));
                 mail.Subject = "FRIMS Wcf Error (AssetId: " + assetId + ")"; ;
                 mail.Body = strBody + "\n";
-                var smtp = new SmtpClient(URL);
-                smtp.Send(mail);
+                using (var smtp = new SmtpClient(URL))
+                    smtp.Send(mail);
                 Thread.Sleep(200);
             }
             catch { }

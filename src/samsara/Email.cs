@@ -43,8 +43,8 @@ namespace WcfFrimsLibrary.samsara
                 message.Subject = strSubject;
                 message.Body = strBody + "\n";
 
-                SmtpClient smtpClient = new SmtpClient(URL);
-                smtpClient.Send(message);
+                using (SmtpClient smtpClient = new SmtpClient(URL))
+                    smtpClient.Send(message);
                 Thread.Sleep(200);
                 Log.WriteLog("Sending Eamil is OK.");
                 bRet = true;
@@ -82,8 +82,8 @@ namespace WcfFrimsLibrary.samsara
                 message.Subject = strSubject;
                 message.Body = strBody + "\n";
 
-                SmtpClient smtpClient = new SmtpClient(URL);
-                smtpClient.Send(message);
+                using (SmtpClient smtpClient = new SmtpClient(URL))
+                    smtpClient.Send(message);
                 Thread.Sleep(200);
 
                 Log.WriteLog("Eamil is sent to itsupport@company.example.");

@@ -22,34 +22,45 @@ namespace WcfFrimsLibrary.samsara
         private void GetRequestStreamCallback(IAsyncResult callbackResult)
         {
             HttpWebRequest myWebRequest1 = (HttpWebRequest)callbackResult.AsyncState;
-            // End the Asynchronous request.
-            Stream postStream = myWebRequest1.EndGetRequestStream(callbackResult);
-            byte[] content = Encoding.UTF8.GetBytes(JsonContent);
-            // Add the post data to the web request
-            postStream.Write(content, 0, content.Length);
-            postStream.Flush();
-            // Start the asynchronous request to get the response
-            myWebRequest1.BeginGetResponse(new AsyncCallback(GetResponsetStreamCallback), myWebRequest1);
+            try
+            {
+                // End the Asynchronous request.
+                using (Stream postStream = myWebRequest1.EndGetRequestStream(callbackResult))
+                {
+                    byte[] content = Encoding.UTF8.GetBytes(JsonContent);
+                    // Add the post data to the web request
+                    postStream.Write(content, 0, content.Length);
+                    postStream.Flush();
+                }
+                // Start the asynchronous request to get the response
+                myWebRequest1.BeginGetResponse(new AsyncCallback(GetResponsetStreamCallback), myWebRequest1);
+            }
+            catch (Exception ex)
+            {
+                Log.WriteLog("Error - Post Query " + Url + " : " + ex.Message);
+            }
         }
         private void GetResponsetStreamCallback(IAsyncResult callbackResult)
         {
             try
             {
                 HttpWebRequest myWebRequest = (HttpWebRequest)callbackResult.AsyncState;
-                HttpWebResponse response = (HttpWebResponse)myWebRequest.EndGetResponse(callbackResult);
-                
-                string result = string.Empty;
+                using (HttpWebResponse response = (HttpWebResponse)myWebRequest.EndGetResponse(callbackResult))
+                {
+                    string result = string.Empty;
 
-                Stream responseStream = response.GetResponseStream();
-                StreamReader streamReader = new StreamReader(responseStream);
-                result = streamReader.ReadToEnd();
+                    // Closing the response closes its stream, which the reader reads.
+                    Stream responseStream = response.GetResponseStream();
+                    StreamReader streamReader = new StreamReader(responseStream);
+                    result = streamReader.ReadToEnd();
 
-                responseStream.Flush();
-                JsonResponse = result;
+                    responseStream.Flush();
+                    JsonResponse = result;
+                }
             }
             catch (Exception ex)
             {
-                throw ex;
+                Log.WriteLog("Error - Post Query " + Url + " : " + ex.Message);
             }
 
         }

@@ -226,8 +226,8 @@ namespace WcfFrimsLibrary.shortmsg
 				mailmsg.Subject = strSubject;
 				mailmsg.Body = strBody;
 
-				SmtpClient smtpClient = new SmtpClient(Url);
-				smtpClient.Send(mailmsg);
+				using (SmtpClient smtpClient = new SmtpClient(Url))
+					smtpClient.Send(mailmsg);
 
 				System.Threading.Thread.Sleep(200);
 
