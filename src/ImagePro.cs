@@ -54,9 +54,9 @@ namespace WcfFrimsLibrary
             int h = bmp.Height;
 
             PixelFormat pf = PixelFormat.Undefined;
-            // A transparent background needs an alpha channel, so the source pixel format is
-            // replaced with 32bpp ARGB.
-            if (bkColor == Color.Transparent)
+            // A transparent background needs an alpha channel, and Graphics cannot draw on an
+            // indexed format, so in both cases the source pixel format is replaced with 32bpp ARGB.
+            if (bkColor == Color.Transparent || (bmp.PixelFormat & PixelFormat.Indexed) != 0)
             {
                 pf = PixelFormat.Format32bppArgb;
             }
@@ -68,9 +68,7 @@ namespace WcfFrimsLibrary
             Bitmap tempImg = new System.Drawing.Bitmap(w, h, pf);
             Graphics g = Graphics.FromImage(tempImg);
             g.Clear(bkColor);
-            // The copy is offset by one pixel, so the last row and column of the source are cut
-            // off.
-            g.DrawImageUnscaled(bmp, 1, 1);
+            g.DrawImageUnscaled(bmp, 0, 0);
             g.Dispose();
 
             GraphicsPath path = new System.Drawing.Drawing2D.GraphicsPath();

@@ -7,6 +7,8 @@ namespace WcfFrimsLibrary
     {
         public const string DOUBLE_DASHED_LINE = "=========================================================================================";
 
+        private static readonly object writeLock = new object();
+
         /// <summary>
         /// Builds Year\Month\Day with no zero padding, for example 2024\3\7, so folders sort by
         /// text and not by date.
@@ -44,8 +46,9 @@ namespace WcfFrimsLibrary
             if (mError != null)
                 return mError;
 
-            // The error from Write is dropped, so this method returns null even if writing fails.
-            Write(mLogFile, message);
+            // One write at a time, so two calls in the same hour do not open the file together.
+            lock (writeLock)
+                mError = Write(mLogFile, message);
 
             return mError;
         }
@@ -54,9 +57,7 @@ namespace WcfFrimsLibrary
         {
             string mError = null;
 
-            // The result of WriteLog is dropped; this method always returns null, as does
-            // WriteDashedLine.
-            WriteLog(string.Empty);
+            mError = WriteLog(string.Empty);
 
             return mError;
         }
@@ -65,7 +66,7 @@ namespace WcfFrimsLibrary
         {
             string mError = null;
 
-            WriteLog(DOUBLE_DASHED_LINE);
+            mError = WriteLog(DOUBLE_DASHED_LINE);
 
             return mError;
         }
@@ -78,8 +79,7 @@ namespace WcfFrimsLibrary
 
             try
             {
-                // Appends to an existing file or creates a new one; the File.Exists check and the
-                // open are not atomic when two calls run at once.
+                // Appends to an existing file or creates a new one.
                 if (File.Exists(filename))
                 {
                     writer = File.AppendText(filename);

@@ -528,8 +528,9 @@ namespace WcfFrimsLibrary
             ScanCode sc = new ScanCode();
             Image img = sc.GetBarCode(code);
             MemoryStream ms = new MemoryStream();
-            // The image is not disposed after saving, and the caller owns the returned stream.
+            // The caller owns the returned stream.
             img.Save(ms, ImageFormat.Tiff);
+            img.Dispose();
             ms.Position = 0;
             return ms;
         }
@@ -606,6 +607,7 @@ namespace WcfFrimsLibrary
             FileStream objfilestream = new FileStream(path, FileMode.Open, FileAccess.Read);
             byte[] bytearrayimage = new byte[(int)objfilestream.Length];
             objfilestream.Read(bytearrayimage, 0, bytearrayimage.Length);
+            objfilestream.Close();
             string mImageBase64 = System.Convert.ToBase64String(bytearrayimage);
             // Title is never changed before this point, so the base64 data is always added.
             if (result.Title == "OK")

@@ -21,9 +21,8 @@ namespace WcfFrimsLibrary
             {
                 string outStr = "";
 
-                // The name is unique only to the second, so two calls in the same second share one
-                // temporary file.
-                string tStr = DateTime.Now.ToString("yyyyMMddHHmmss");
+                // The second and a Guid, so two calls in the same second get files of their own.
+                string tStr = DateTime.Now.ToString("yyyyMMddHHmmss") + "_" + Guid.NewGuid().ToString("N");
                 string sDir = @"C:\work\2018\html5\barcode\";
                 string sPath = sDir + tStr + "_temp." + type;
                 // Rejects a type that would push the path outside the barcode folder, such as one
@@ -162,7 +161,7 @@ namespace WcfFrimsLibrary
 
                 string iStr = "";
 
-                string tStr = DateTime.Now.ToString("yyyyMMddHHmmss");
+                string tStr = DateTime.Now.ToString("yyyyMMddHHmmss") + "_" + Guid.NewGuid().ToString("N");
                 string sPath = @"C:\work\2018\html5\Signature\Signature2\" + tStr + "_temp.png";
                 // The E: drive is preferred when present; otherwise a local folder is used.
                 if (System.IO.Directory.Exists(@"E:\"))
@@ -204,8 +203,8 @@ namespace WcfFrimsLibrary
         }
 
         /// <summary>
-        /// Saves the uploaded image as a PNG named by the second and returns its path; a same-named
-        /// file is replaced.
+        /// Saves the uploaded image as a PNG named by the second and a Guid and returns its path; a
+        /// same-named file is replaced.
         /// </summary>
         public Result SendFile(Stream stream)
         {
@@ -214,7 +213,7 @@ namespace WcfFrimsLibrary
             try
             {
                 //產生檔名
-                string tStr = DateTime.Now.ToString("yyyyMMddHHmmss");
+                string tStr = DateTime.Now.ToString("yyyyMMddHHmmss") + "_" + Guid.NewGuid().ToString("N");
                 string sPath;
                 if (!System.IO.Directory.Exists(@"E:\"))
                 {
@@ -395,9 +394,9 @@ namespace WcfFrimsLibrary
             bool isNum = false;
             try
             {
-                // Accepts anything Int64 parsing accepts, including a sign; values beyond Int64
-                // range count as non-numeric.
-                Int64 x = Convert.ToInt64(mCode);
+                // Accepts digits only, with no sign; values beyond Int64 range count as
+                // non-numeric.
+                Int64 x = Int64.Parse(mCode, System.Globalization.NumberStyles.None);
                 isNum = true;
             }
             catch

@@ -87,7 +87,7 @@ namespace WcfFrimsLibrary
 			{
 				System.IO.Directory.CreateDirectory(mPath);
 				System.Security.AccessControl.DirectorySecurity ds = System.IO.Directory.GetAccessControl(mPath);
-				ds.AddAccessRule(new System.Security.AccessControl.FileSystemAccessRule("Everyone", System.Security.AccessControl.FileSystemRights.FullControl, System.Security.AccessControl.AccessControlType.Allow));
+				ds.AddAccessRule(new System.Security.AccessControl.FileSystemAccessRule(System.Security.Principal.WindowsIdentity.GetCurrent().Name, System.Security.AccessControl.FileSystemRights.FullControl, System.Security.AccessControl.AccessControlType.Allow));
 				System.IO.Directory.SetAccessControl(mPath, ds);
 			}
 			catch (Exception e)

@@ -20,6 +20,7 @@ namespace WcfFrimsLibrary
                     // only greyscale currently supported          
                     Bitmap image = MakeGrayscale3(bitmap);
 
+                    using (image)
                     using (ImageScanner scanner = new ImageScanner())
                     {
                         scanner.SetConfiguration(SymbolType.NONE, Config.ENABLE, 0);
@@ -103,7 +104,7 @@ namespace WcfFrimsLibrary
             bool blRet = false;
             try
             {
-                long num = Convert.ToInt64(mCode);
+                long num = Int64.Parse(mCode, System.Globalization.NumberStyles.None);
                 blRet = true;
             }
             catch
@@ -188,6 +189,7 @@ namespace WcfFrimsLibrary
 
             //dispose the Graphics object
             g.Dispose();
+            attributes.Dispose();
             return newBitmap; ;
         }
 

@@ -83,7 +83,13 @@ namespace WcfFrimsLibrary.Tests
                 Assert.EndsWith(".png", path);
                 using (Bitmap saved = new Bitmap(path))
                     Assert.Equal(code.Size, saved.Size);
+
+                // A second upload in the same second gets a file of its own.
+                string second = new Process().SendFile(TestImages.Png(code)).Detail[0];
+                Assert.NotEqual(path, second);
+                Assert.True(File.Exists(path));
                 File.Delete(path);
+                File.Delete(second);
             }
         }
 
