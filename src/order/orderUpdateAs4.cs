@@ -80,9 +80,10 @@ namespace WcfFrimsLibrary.order
             }
             catch (Exception e)
             {
-                // Any failure stops the rest of the batch, and the message is only stored in
+                // Any failure stops the rest of the batch; the message goes to the log and to
                 // Constant.msg, which all requests share.
                 Constant.msg = e.Message;
+                Log.WriteLog("Error - Queue Order Update: " + e.Message);
             }
             finally
             {
@@ -375,7 +376,7 @@ namespace WcfFrimsLibrary.order
         }
 
         /// <summary>
-        /// A failed insert is swallowed, so the rest of the batch still gets queued.
+        /// A failed insert is logged, and the rest of the batch still gets queued.
         /// </summary>
         public void SaveString(OdbcConnection conn, String cid, String str)
         {
@@ -388,8 +389,9 @@ namespace WcfFrimsLibrary.order
                 cmd.Dispose();
                 cmd = null;
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Log.WriteLog("Error - Queue Order Update: " + e.Message);
                 if (cmd != null) cmd.Dispose();
             }
         }
