@@ -146,18 +146,21 @@ namespace WcfFrimsLibrary.Tests
                 Thread.Sleep(100);
             Assert.Equal("Async", Json.Deserialize<Route_Prove>(post.JsonResponse).name);
 
-            // A refused post is logged; the process goes on.
-            string url = ROUTES_URL + "/none/" + Db.NewId(), err = null, logged = "";
-            HttpProAsync refused = new HttpProAsync { Url = url, JsonContent = "{}" };
-            refused.PostQuery();
-            for (int i = 0; i < 100 && !logged.Contains(url); i++)
+            // A refused post and a refused connection are logged; the process goes on.
+            foreach (string url in new[] { ROUTES_URL + "/none/" + Db.NewId(), "http://127.0.0.1:1/" + Db.NewId() })
             {
-                Thread.Sleep(100);
-                string logFile = Log.GetLogFileName(ref err);
-                logged = File.Exists(logFile) ? File.ReadAllText(logFile) : "";
+                string err = null, logged = "";
+                HttpProAsync refused = new HttpProAsync { Url = url, JsonContent = "{}" };
+                refused.PostQuery();
+                for (int i = 0; i < 100 && !logged.Contains(url); i++)
+                {
+                    Thread.Sleep(100);
+                    string logFile = Log.GetLogFileName(ref err);
+                    logged = File.Exists(logFile) ? File.ReadAllText(logFile) : "";
+                }
+                Assert.Contains("Error - Post Query " + url + " : ", logged);
+                Assert.Null(refused.JsonResponse);
             }
-            Assert.Contains("Error - Post Query " + url + " : The remote server returned an error: (404) Not Found.", logged);
-            Assert.Null(refused.JsonResponse);
         }
 
         private static string Decrypt(Dictionary<string, object> mail)
