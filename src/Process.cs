@@ -657,7 +657,7 @@ namespace WcfFrimsLibrary
 
             // An empty error list gives "OK"; otherwise SaveExtrSvcData runs and the errors are
             // returned.
-            List<string> errorList = onlyProcess.Uoload(data, para);
+            List<string> errorList = onlyProcess.Upload(data, para);
             if (errorList.Count == 0)
                 result = GetResult(mError, outData);
             else

@@ -18,7 +18,7 @@ namespace WcfFrimsLibrary
                 {
 
                     // only greyscale currently supported          
-                    Bitmap image = MakeGrayscale3(bitmap);
+                    Bitmap image = MakeGrayscale(bitmap);
 
                     using (image)
                     using (ImageScanner scanner = new ImageScanner())
@@ -136,7 +136,7 @@ namespace WcfFrimsLibrary
             DateTime startTime = DateTime.Now; 
 
             Image img = Image.FromFile(fileName);
-            Bitmap image = MakeGrayscale3((Bitmap)img);
+            Bitmap image = MakeGrayscale((Bitmap)img);
             
 
 
@@ -158,7 +158,7 @@ namespace WcfFrimsLibrary
         }
 
 
-        public Bitmap MakeGrayscale3(Bitmap original)
+        public Bitmap MakeGrayscale(Bitmap original)
         {
             //create a blank bitmap the same size as original
             Bitmap newBitmap = new Bitmap(original.Width, original.Height);

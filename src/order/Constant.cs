@@ -17,7 +17,7 @@ namespace WcfFrimsLibrary.order
         public const string MSG_INVALID_PIN = "Invalid PIN for the frims system!";
         public const string MSG_INVALID_DATA = "Invalid Updated Data for the frims system!";
 
-        public const string MSG_TOEKN_NO_CORRECT = "The Token is not correct!";
+        public const string MSG_TOKEN_NO_CORRECT = "The Token is not correct!";
         public const string MSG_USER_PSWD_NO_EXIST = "The user is not existing.";
         public const string MSG_TOKEN_NO_EXIST = "The token is not existing.";
         public const string MSG_LOCATION_NO_CORRECT = "The location data is not correct!";

@@ -6,7 +6,7 @@ namespace WcfFrimsLibrary.order
 {
     public class DbProcess
     {
-        public string UploalDB(OdbcConnection conn, string sql)
+        public string UploadDB(OdbcConnection conn, string sql)
         {
             String ret = null;
             OdbcCommand cmd = null;

@@ -21,7 +21,7 @@ namespace WcfFrimsLibrary.order
             this.userObj = userObj;
         }
 
-        public List<String> Uoload(String data, String para)
+        public List<String> Upload(String data, String para)
         {
             List<String> reslst = new List<String>();
 
@@ -34,12 +34,12 @@ namespace WcfFrimsLibrary.order
                 return reslst;
             }
 
-            reslst = UploalOrdExtrSvcData(orderList, para);
+            reslst = UploadOrdExtrSvcData(orderList, para);
 
             return reslst;
         }
 
-        private List<String> UploalOrdExtrSvcData(List<OrdExtrSvcDataObject> list, String para)
+        private List<String> UploadOrdExtrSvcData(List<OrdExtrSvcDataObject> list, String para)
         {
             List<String> reslst = new List<String>();
             String strA = null;
@@ -78,7 +78,7 @@ namespace WcfFrimsLibrary.order
             DbProcess dp = new DbProcess();
             foreach (String strA in list1)
             {
-                db_err = dp.UploalDB(conn, strA);
+                db_err = dp.UploadDB(conn, strA);
                 if (db_err != null)
                 {
                     break;

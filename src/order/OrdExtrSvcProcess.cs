@@ -16,7 +16,7 @@ namespace WcfFrimsLibrary.order
         /// <summary>
         /// Returns one JSON message per failed order. An empty list means every order was saved.
         /// </summary>
-        public List<String> Uoload(String data1)
+        public List<String> Upload(String data1)
         {
             List<String> reslst = new List<String>();
 
@@ -28,7 +28,7 @@ namespace WcfFrimsLibrary.order
                 return reslst;
             }
 
-            reslst = UploalStatusDb(orderList);
+            reslst = UploadStatusDb(orderList);
 
             
 
@@ -39,7 +39,7 @@ namespace WcfFrimsLibrary.order
         /// Orders share one connection. A failed order is reported by its OrderId and the loop
         /// moves on to the next one.
         /// </summary>
-        private List<String> UploalStatusDb(List<OrdExtrSvcObject> list)
+        private List<String> UploadStatusDb(List<OrdExtrSvcObject> list)
         {
             List<String> reslst = new List<String>();
             String strA = null;
@@ -85,7 +85,7 @@ namespace WcfFrimsLibrary.order
             DbProcess dp = new DbProcess();
             foreach (String strA in list)
             {
-                db_err = dp.UploalDB(conn, strA);
+                db_err = dp.UploadDB(conn, strA);
                 if (db_err != null)
                 {
                     break;

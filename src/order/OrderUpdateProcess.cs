@@ -16,7 +16,7 @@ namespace WcfFrimsLibrary.order
             this.userObj = userObj;
         }
 
-        public List<String> Uoload(String data1)
+        public List<String> Upload(String data1)
         {
             DBOrderUpdateStatus dbs = new DBOrderUpdateStatus(userObj);
             List<String> list = dbs.UpdateStatus(data1);
@@ -25,9 +25,9 @@ namespace WcfFrimsLibrary.order
         }
 
         /// <summary>
-        /// Same as Uoload, but sends the whole data through UpdateStatusTogether.
+        /// Same as Upload, but sends the whole data through UpdateStatusTogether.
         /// </summary>
-        public List<String> UoloadAll(String data1)
+        public List<String> UploadAll(String data1)
         {
             DBOrderUpdateStatus dbs = new DBOrderUpdateStatus(userObj);
             List<String> list = dbs.UpdateStatusTogether(data1);

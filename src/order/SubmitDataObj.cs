@@ -7,7 +7,7 @@ namespace WcfFrimsLibrary.order
     public class SubmitDataObj
     {
         public long ordId;
-        public DateTime dtUpate;
+        public DateTime dtUpdate;
         public List<SubmitDatas> datas = new List<SubmitDatas>();
 
         public string ParserXml(XmlNodeList nl)
@@ -25,7 +25,7 @@ namespace WcfFrimsLibrary.order
                     else if ("date" == node.Name)
                     {
                         long dataUpdateTime = long.Parse(node.InnerText);
-                        dtUpate = DateTimeConvert.ConvertJavaMiliSecondToUtcDateTime(dataUpdateTime);
+                        dtUpdate = DateTimeConvert.ConvertJavaMiliSecondToUtcDateTime(dataUpdateTime);
                     }
                     else if ("osiid" == node.Name)
                     {

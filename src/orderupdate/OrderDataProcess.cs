@@ -8,7 +8,7 @@ namespace WcfFrimsLibrary.orderupdate
 {
     class OrderDataProcess
     {
-        public List<String> UoloadStatus(string data1, string data2)
+        public List<String> UploadStatus(string data1, string data2)
         {
             List<String> err_list = new List<String>();
 
@@ -21,11 +21,11 @@ namespace WcfFrimsLibrary.orderupdate
                 return err_list;
             }
 
-            err_list = UploalStatusDb(list);
+            err_list = UploadStatusDb(list);
             return err_list;
         }
 
-        public List<String> UoloadSubmit(string data1, string data2)
+        public List<String> UploadSubmit(string data1, string data2)
         {
             List<String> err_list = new List<String>();
 
@@ -38,11 +38,11 @@ namespace WcfFrimsLibrary.orderupdate
                 return err_list;
             }
 
-            err_list = UploalSubmitDb(list);
+            err_list = UploadSubmitDb(list);
             return err_list;
         }
 
-        public List<String> UoloadStatusSubmit(string data1, string data2)
+        public List<String> UploadStatusSubmit(string data1, string data2)
         {
             List<String> err_list = new List<String>();
 
@@ -63,15 +63,15 @@ namespace WcfFrimsLibrary.orderupdate
                 return err_list;
             }
 
-            err_list = UploalStatusDb(listState);
+            err_list = UploadStatusDb(listState);
             if (err_list.Count > 0)
                 return err_list;
 
-            err_list = UploalSubmitDb(listSubmit);
+            err_list = UploadSubmitDb(listSubmit);
             return err_list;
         }
 
-        private List<String> UploalStatusDb(List<OrderStatusObj> list)
+        private List<String> UploadStatusDb(List<OrderStatusObj> list)
         {
             List<String> err_list = new List<String>();
             String err_info = null;
@@ -94,7 +94,7 @@ namespace WcfFrimsLibrary.orderupdate
                 foreach (OrderStatusObj obj in list)
                 {
                     String strSql = sqlObj.GetUploadStatusSql(obj);
-                    err_info = UploalDB(conn, strSql);
+                    err_info = UploadDB(conn, strSql);
 
                     if (err_info != null)
                     {
@@ -105,7 +105,7 @@ namespace WcfFrimsLibrary.orderupdate
             return err_list;
         }
 
-        private List<String> UploalSubmitDb(List<OrderSubmitObj> list)
+        private List<String> UploadSubmitDb(List<OrderSubmitObj> list)
         {
             List<String> err_list = new List<String>();
             String err_info = null;
@@ -138,11 +138,11 @@ namespace WcfFrimsLibrary.orderupdate
 
                     if (dt != null && dt.Rows.Count > 0)
                     {
-                        err_info = UploalDB(conn, sqlObj.GetUpdateSubmitSql(obj));
+                        err_info = UploadDB(conn, sqlObj.GetUpdateSubmitSql(obj));
                     }
                     else
                     {
-                        err_info = UploalDB(conn, sqlObj.GetInsertSubmitSql(obj));
+                        err_info = UploadDB(conn, sqlObj.GetInsertSubmitSql(obj));
                     }
 
                     if (err_info != null)
@@ -155,7 +155,7 @@ namespace WcfFrimsLibrary.orderupdate
             return err_list;
         }
 
-        private String UploalDB(OdbcConnection conn, String sql)
+        private String UploadDB(OdbcConnection conn, String sql)
         {
             String ret = null;
             OdbcCommand cmd = null;

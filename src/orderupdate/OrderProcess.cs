@@ -80,13 +80,13 @@ namespace WcfFrimsLibrary.orderupdate
             switch (name)
             {
                 case "OrdSttSbm":
-                    err_list = updateProcess.Uoload(data1);
+                    err_list = updateProcess.Upload(data1);
                     break;
                 case "OrdSttAll":
-                    err_list = updateProcess.UoloadAll(data1);
+                    err_list = updateProcess.UploadAll(data1);
                     break;
                 case "OrdExtrSvc":
-                    err_list = dbExtr.Uoload(data1);
+                    err_list = dbExtr.Upload(data1);
                     break;
                 default:
                     err_list.Add("{\"Key\":\"Method\",\"Id\":\"0\",\"Msg\":\"Cannot find suitable method.\"}");

@@ -81,7 +81,7 @@ namespace WcfFrimsLibrary.orderupdate
                         foreach (String ord in strs)
                         {
                             long lngOrd = Convert.ToInt64(ord);
-                            String str = GetOrdGetQL(lngOrd, utc);
+                            String str = GetOrdGetSQL(lngOrd, utc);
                             OdbcCommand cmd = null;
                             // A failing insert does not stop the other ids; its message is returned.
                             try
@@ -116,7 +116,7 @@ namespace WcfFrimsLibrary.orderupdate
         /// Builds the insert by concatenation. Only a long and a formatted date go into it, so no
         /// caller text reaches the SQL.
         /// </summary>
-        private String GetOrdGetQL(long lng_id, DateTime dt_get)
+        private String GetOrdGetSQL(long lng_id, DateTime dt_get)
         {
             StringBuilder str = new StringBuilder();
             str.Append("INSERT INTO Brims.dbo.OrderGetTime VALUES ('");

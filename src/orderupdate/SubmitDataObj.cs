@@ -12,7 +12,7 @@ namespace WcfFrimsLibrary.orderupdate
     public class SubmitDataObj
     {
         public long ordId;
-        public DateTime dtUpate;
+        public DateTime dtUpdate;
         public List<SubmitDatas> datas = new List<SubmitDatas>();
 
         /// <summary>
@@ -35,7 +35,7 @@ namespace WcfFrimsLibrary.orderupdate
                     {
                         long lng = long.Parse(node.InnerText);
                         // The date node holds Java epoch milliseconds, not a formatted date.
-                        dtUpate = DateTimeConvert.ConvertJavaMiliSecondToUtcDateTime(lng);
+                        dtUpdate = DateTimeConvert.ConvertJavaMiliSecondToUtcDateTime(lng);
                     }
                     else if ("osiid" == node.Name)
                     {

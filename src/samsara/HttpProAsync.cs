@@ -21,11 +21,11 @@ namespace WcfFrimsLibrary.samsara
 
         private void GetRequestStreamCallback(IAsyncResult callbackResult)
         {
-            HttpWebRequest myWebRequest1 = (HttpWebRequest)callbackResult.AsyncState;
+            HttpWebRequest myWebRequest = (HttpWebRequest)callbackResult.AsyncState;
             try
             {
                 // End the Asynchronous request.
-                using (Stream postStream = myWebRequest1.EndGetRequestStream(callbackResult))
+                using (Stream postStream = myWebRequest.EndGetRequestStream(callbackResult))
                 {
                     byte[] content = Encoding.UTF8.GetBytes(JsonContent);
                     // Add the post data to the web request
@@ -33,14 +33,14 @@ namespace WcfFrimsLibrary.samsara
                     postStream.Flush();
                 }
                 // Start the asynchronous request to get the response
-                myWebRequest1.BeginGetResponse(new AsyncCallback(GetResponsetStreamCallback), myWebRequest1);
+                myWebRequest.BeginGetResponse(new AsyncCallback(GetResponseStreamCallback), myWebRequest);
             }
             catch (Exception ex)
             {
                 Log.WriteLog("Error - Post Query " + Url + " : " + ex.Message);
             }
         }
-        private void GetResponsetStreamCallback(IAsyncResult callbackResult)
+        private void GetResponseStreamCallback(IAsyncResult callbackResult)
         {
             try
             {
