@@ -384,19 +384,19 @@ namespace WcfFrimsLibrary
             Key key = new Key();
             // Key sizes 256 and 128 must match those used by the client when it encrypted each
             // field.
-            string smsLen = key.Decryption(256, app);
-            string deviceId = key.Decryption(128, para);
+            string cellno = key.Decryption(256, app);
+            string seccode = key.Decryption(128, para);
             string pin = key.Decryption(256, data);
 
             //CheckSum
-            bool checksum = Utilities.CheckSum(smsLen, Utilities.getInteger(deviceId));
+            bool checksum = Utilities.CheckSum(cellno, Utilities.getInteger(seccode));
             if (checksum)
             {
                 //取得推送清單
                 string mError = null;
                 DataProMs prods = new DataProMs();
                 DataTable mDt;
-                mError = prods.GetUserInfo(smsLen, out mDt);
+                mError = prods.GetUserInfo(cellno, out mDt);
                 if (mError != null)
                 {
                     result.Title = "Error";
@@ -460,19 +460,19 @@ namespace WcfFrimsLibrary
 
             //解key
             Key key = new Key();
-            string smsLen = key.Decryption(256, app);
-            string deviceId = key.Decryption(128, para);
+            string cellno = key.Decryption(256, app);
+            string seccode = key.Decryption(128, para);
             string pin = key.Decryption(256, data);
 
             //CheckSum
-            bool checksum = Utilities.CheckSum(smsLen, Utilities.getInteger(deviceId));
+            bool checksum = Utilities.CheckSum(cellno, Utilities.getInteger(seccode));
             if (checksum)
             {
                 //取得推送清單
                 string mError = null;
                 DataProMs prods = new DataProMs();
                 DataTable mDt;
-                mError = prods.GetUserInfo(smsLen, out mDt);
+                mError = prods.GetUserInfo(cellno, out mDt);
                 if (mError != null)
                 {
                     result.Title = "Error";

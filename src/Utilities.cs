@@ -97,12 +97,12 @@ namespace WcfFrimsLibrary
 			return err;
 		}
 
-		public static String CopyFile(String mScrFile, String mDestFile)
+		public static String CopyFile(String mSrcFile, String mDestFile)
 		{
 			String err = null;
 			try
 			{
-				System.IO.File.Copy(mScrFile, mDestFile);
+				System.IO.File.Copy(mSrcFile, mDestFile);
 			}
 			catch (Exception e)
 			{

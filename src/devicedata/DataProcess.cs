@@ -36,7 +36,7 @@ namespace WcfFrimsLibrary.devicedata
             }
 
             string err = null;
-            string infS = "OK";
+            string outData = "OK";
             try
             {
                 List<string> infList = UploadData(data);
@@ -50,7 +50,7 @@ namespace WcfFrimsLibrary.devicedata
                 err = "Upload Device Data Error: " + e.Message;
             }
             
-            res = p.GetResult(err, infS);
+            res = p.GetResult(err, outData);
             return res;
         }
 

@@ -23,13 +23,13 @@ namespace WcfFrimsLibrary.devicedata
             
             Encryption.Keys.Key mKey = new Encryption.Keys.Key();
             string token = mKey.Decryption(256, data);
-            string hash = mKey.Decryption(256, user);
-            string ksh = mKey.Decryption(256, pswd);
+            string userId = mKey.Decryption(256, user);
+            string password = mKey.Decryption(256, pswd);
 
             DataProMs mDataProObj = new DataProMs();
             DataTable dt;
 
-            string err = mDataProObj.LoginCheck(hash, ksh, token, out dt);
+            string err = mDataProObj.LoginCheck(userId, password, token, out dt);
 
             if (err != null)
             {

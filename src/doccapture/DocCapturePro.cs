@@ -90,18 +90,18 @@ namespace WcfFrimsLibrary.doccapture
         public string GetDocumentCapturePath()
         {
             string path = String.Empty;
-            string drverT = "E:";
+            string drive = "E:";
 
             string webrootPath = null;
             string serverPath = null;
             string dcPath = null;
             try
             {
-                if (!System.IO.Directory.Exists(drverT)) drverT = "F:";
-                if (!System.IO.Directory.Exists(drverT)) drverT = "C:";
+                if (!System.IO.Directory.Exists(drive)) drive = "F:";
+                if (!System.IO.Directory.Exists(drive)) drive = "C:";
                 if (webrootPath == null)
                 {
-                    webrootPath = drverT + "\\brimswebservice";
+                    webrootPath = drive + "\\brimswebservice";
                     CheckPath(webrootPath);
                 }
                 if (serverPath == null)

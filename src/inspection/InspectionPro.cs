@@ -72,8 +72,8 @@ namespace WcfFrimsLibrary.inspection
         }
 
         /// <summary>
-        /// Returns the list of per-row errors if any occurred. Otherwise it returns a title and
-        /// detail Result, where title stays null on success.
+        /// Returns the list of per-row errors if any occurred. Otherwise it returns "OK", or the error
+        /// that stopped the upload.
         /// </summary>
         public Result UploadInspectionData(String cellno, String data)
         {
@@ -92,8 +92,8 @@ namespace WcfFrimsLibrary.inspection
                 return reObj;
             }
             reObj = new Result();
-            String title = null;
-            String detail = "OK";
+            String err = null;
+            String outData = "OK";
             try
             {
                 // Inserts are not in a transaction, so rows before a failing row stay saved.
@@ -106,9 +106,9 @@ namespace WcfFrimsLibrary.inspection
             }
             catch (Exception exc)
             {
-                title = "Upload Inspection Data Error: " + exc.Message;
+                err = "Upload Inspection Data Error: " + exc.Message;
             }
-            reObj = process.GetResult(title, detail);
+            reObj = process.GetResult(err, outData);
             return reObj;
         }
 
@@ -250,8 +250,8 @@ namespace WcfFrimsLibrary.inspection
                 return reObj;
             }
             reObj = new Result();
-            String title = null;
-            String detail = "OK";
+            String err = null;
+            String outData = "OK";
             try
             {
                 List<String> msgChkList = UploadHxData(data);
@@ -263,9 +263,9 @@ namespace WcfFrimsLibrary.inspection
             }
             catch (Exception exc)
             {
-                title = "Upload Inspection Data Error: " + exc.Message;
+                err = "Upload Inspection Data Error: " + exc.Message;
             }
-            reObj = process.GetResult(title, detail);
+            reObj = process.GetResult(err, outData);
             return reObj;
         }
 

@@ -305,17 +305,17 @@ namespace WcfFrimsLibrary.order
             return strSql;
         }
 
-        public List<string> UpdateStatus(string str2)
+        public List<string> UpdateStatus(string data)
         {
             List<string> err_list = new List<string>();
-            SaveStatusProcess(str2, err_list);
+            SaveStatusProcess(data, err_list);
             return err_list;
         }
 
-        private void SaveStatusProcess(string str2, List<string> err_list)
+        private void SaveStatusProcess(string data, List<string> err_list)
         {
             List<string> listStr = new List<string>();
-            listStr.Add(str2);
+            listStr.Add(data);
             List<OrderUpdateObj> listObj = new List<OrderUpdateObj>();
             GetOrderUpdateObjList(listStr, listObj, err_list);
             if (err_list.Count > 0)
@@ -330,18 +330,18 @@ namespace WcfFrimsLibrary.order
         }
 
         // Together
-        public List<string> UpdateStatusTogether(string str2)
+        public List<string> UpdateStatusTogether(string data)
         {
             List<string> err_list = new List<string>();
-            SaveStatusProcessTogether(str2, err_list);
+            SaveStatusProcessTogether(data, err_list);
             return err_list;
         }
 
-        private void SaveStatusProcessTogether(string str2, List<string> err_list)
+        private void SaveStatusProcessTogether(string data, List<string> err_list)
         {
             List<string> listStr = new List<string>();
 
-            ParserUpdateStatusTogether(listStr, str2, err_list);
+            ParserUpdateStatusTogether(listStr, data, err_list);
             if (err_list.Count > 0)
                 return;
 
@@ -358,13 +358,13 @@ namespace WcfFrimsLibrary.order
             }
         }
 
-        private void ParserUpdateStatusTogether(List<string> listStr, string str2, List<string> err_list)
+        private void ParserUpdateStatusTogether(List<string> listStr, string data, List<string> err_list)
         {
             try
             {
                 XmlDocument xmlDoc = new XmlDocument();
                 xmlDoc.XmlResolver = null;
-                xmlDoc.LoadXml("<?xml version=\"1.0\" encoding=\"UTF-8\"?><frims>" + str2 + "</frims>");
+                xmlDoc.LoadXml("<?xml version=\"1.0\" encoding=\"UTF-8\"?><frims>" + data + "</frims>");
                 XmlElement docele = xmlDoc.DocumentElement;
                 XmlNodeList nl = docele.GetElementsByTagName("ordst");
 

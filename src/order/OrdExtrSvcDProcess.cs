@@ -169,34 +169,34 @@ namespace WcfFrimsLibrary.order
         {
             String retStr = "OK";
 
-            String wbPath = "E:";
-            String drive = null;
-            String wSPath = null;
+            String drive = "E:";
+            String webrootPath = null;
+            String serverPath = null;
             String ordPath = null;
 
             try
             {
-                if (!System.IO.Directory.Exists(wbPath))
-                    wbPath = "F:";
+                if (!System.IO.Directory.Exists(drive))
+                    drive = "F:";
 
-                if (!System.IO.Directory.Exists(wbPath))
-                    wbPath = "C:";
+                if (!System.IO.Directory.Exists(drive))
+                    drive = "C:";
 
-                if (null == drive)
+                if (null == webrootPath)
                 {
-                    drive = wbPath + "\\brimswebservice"; //While path = "E:\\brimswebservice";
-                    CheckPath(drive);
+                    webrootPath = drive + "\\brimswebservice"; //While path = "E:\\brimswebservice";
+                    CheckPath(webrootPath);
                 }
 
-                if (null == wSPath)
+                if (null == serverPath)
                 {
-                    wSPath = drive + "\\server";
-                    CheckPath(wSPath);
+                    serverPath = webrootPath + "\\server";
+                    CheckPath(serverPath);
                 }
 
                 if (null == ordPath)
                 {
-                    ordPath = wSPath + "\\orders";
+                    ordPath = serverPath + "\\orders";
                     CheckPath(ordPath);
                 }
 

@@ -20,7 +20,7 @@ namespace WcfFrimsLibrary.podinfo
         /// Runs no query: always returns null with an empty list, so callers cannot tell it apart
         /// from a successful lookup that found nothing.
         /// </summary>
-        public string GetData(string porno, out List<DataTable> list)
+        public string GetData(string prono, out List<DataTable> list)
         {
             string result = null;
             list = new List<DataTable>();
@@ -32,7 +32,7 @@ namespace WcfFrimsLibrary.podinfo
         /// Returns one DataTable per result set of the stored procedure, in the order the procedure
         /// emits them. On failure the list may hold the tables read before the error.
         /// </summary>
-        public string GetPortalData(string porno, out List<DataTable> list)
+        public string GetPortalData(string prono, out List<DataTable> list)
         {
             string result = null;
             list = new List<DataTable>();
@@ -57,7 +57,7 @@ namespace WcfFrimsLibrary.podinfo
 
                     // The size caps the value at 15 characters for the driver; a longer probill is
                     // not checked here.
-                    cmd.Parameters.Add("@probill", OdbcType.VarChar, 15).Value = porno;
+                    cmd.Parameters.Add("@probill", OdbcType.VarChar, 15).Value = prono;
 
                     dr = cmd.ExecuteReader();
 

@@ -12,15 +12,15 @@ namespace WcfFrimsLibrary.shortmsg
 		public Result InsertRecord(String code, String tid, String info, int len)
 		{
 			Result retObj = null;
-			String blSuccess = "OK";
+			String err = "OK";
 			String aphone;
 
-			blSuccess = Decode(code, len, out aphone);
-			if (blSuccess != "OK")
+			err = Decode(code, len, out aphone);
+			if (err != "OK")
 			{
 				retObj = new Result();
 				retObj.Title = "Error";
-				retObj.Detail.Add(blSuccess);
+				retObj.Detail.Add(err);
 
 				return retObj;
 			}
@@ -38,16 +38,16 @@ namespace WcfFrimsLibrary.shortmsg
 		public Result SendRecord(String code, int len)
 		{
 			Result retObj;
-			String blSuccess = "OK";
+			String err = "OK";
 			String aphone;
 			String aid;
 
-			blSuccess = Decode(code, len, out aphone, out aid);
-			if (blSuccess != "OK")
+			err = Decode(code, len, out aphone, out aid);
+			if (err != "OK")
 			{
 				retObj = new Result();
 				retObj.Title = "Error";
-				retObj.Detail.Add(blSuccess);
+				retObj.Detail.Add(err);
 
 				return retObj;
 			}
@@ -59,11 +59,11 @@ namespace WcfFrimsLibrary.shortmsg
 
 			int sum;
 			String outCode = GetSendCode(aphone, aid, out sum);
-			if (blSuccess != "OK")
+			if (err != "OK")
 			{
 				retObj = new Result();
 				retObj.Title = "Error";
-				retObj.Detail.Add(blSuccess);
+				retObj.Detail.Add(err);
 
 				return retObj;
 			}
@@ -77,37 +77,37 @@ namespace WcfFrimsLibrary.shortmsg
 
 		private String Decode(String code, int len, out String aphone)
 		{
-			String blSuccess = "OK";
+			String err = "OK";
 			aphone = "0";
 
 			Encryption.Keys.Key key = new Encryption.Keys.Key();
 			String str = key.Decryption(512, code);
 			if (str.IndexOf(",") == -1)
 			{
-				blSuccess = "Error: wrong code";
-				return blSuccess;
+				err = "Error: wrong code";
+				return err;
 			}
 			String[] retAry = str.Split(',');
 			if (retAry.Length != 2)
 			{
-				blSuccess = "Error: wrong code";
-				return blSuccess;
+				err = "Error: wrong code";
+				return err;
 			}
 
 			if (!Utilities.CheckSum(retAry[1], len))
 			{
-				blSuccess = "Error: wrong code";
-				return blSuccess;
+				err = "Error: wrong code";
+				return err;
 			}
 
 			aphone = retAry[0];
 
-			return blSuccess;
+			return err;
 		}
 
 		private String Decode(String code, int len, out String aphone, out String rid)
 		{
-			String blSuccess = "OK";
+			String err = "OK";
 			aphone = "0";
 			rid = "0";
 
@@ -115,26 +115,26 @@ namespace WcfFrimsLibrary.shortmsg
 			String str = key.Decryption(512, code);
 			if (str.IndexOf(",") == -1)
 			{
-				blSuccess = "Error: wrong code";
-				return blSuccess;
+				err = "Error: wrong code";
+				return err;
 			}
 			String[] retAry = str.Split(',');
 			if (retAry.Length != 3)
 			{
-				blSuccess = "Error: wrong code";
-				return blSuccess;
+				err = "Error: wrong code";
+				return err;
 			}
 
 			if (!Utilities.CheckSum(retAry[2], len))
 			{
-				blSuccess = "Error: wrong code";
-				return blSuccess;
+				err = "Error: wrong code";
+				return err;
 			}
 
 			aphone = retAry[0];
 			rid = retAry[1];
 
-			return blSuccess;
+			return err;
 		}
 
 		private String GetSendCode(String aphone, String rid, out int sum)

@@ -9,16 +9,16 @@ namespace WcfFrimsLibrary.shortmsg
 		public Result GetRecord(String code, int len)
 		{
 			Result retObj;
-			String blSuccess = "OK";
+			String err = "OK";
 			String aphone;
 			String rid;
 
-			blSuccess = Decode(code, len, out aphone, out rid);
-			if (blSuccess != "OK")
+			err = Decode(code, len, out aphone, out rid);
+			if (err != "OK")
 			{
 				retObj = new Result();
 				retObj.Title = "Error";
-				retObj.Detail.Add(blSuccess);
+				retObj.Detail.Add(err);
 
 				return retObj;
 			}
@@ -35,7 +35,7 @@ namespace WcfFrimsLibrary.shortmsg
 
 		private String Decode(String code, int len, out String aphone, out String rid)
 		{
-			String blSuccess = "OK";
+			String err = "OK";
 			aphone = "0";
 			rid = "0";
 
@@ -43,26 +43,26 @@ namespace WcfFrimsLibrary.shortmsg
 			String str = key.Decryption(512, code);
 			if (str.IndexOf(",") == -1)
 			{
-				blSuccess = "Error: wrong code";
-				return blSuccess;
+				err = "Error: wrong code";
+				return err;
 			}
 			String[] retAry = str.Split(',');
 			if (retAry.Length != 3)
 			{
-				blSuccess = "Error: wrong code";
-				return blSuccess;
+				err = "Error: wrong code";
+				return err;
 			}
 
 			if (!Utilities.CheckSum(retAry[2], len))
 			{
-				blSuccess = "Error: wrong code";
-				return blSuccess;
+				err = "Error: wrong code";
+				return err;
 			}
 
 			aphone = retAry[0];
 			rid = retAry[1];
 
-			return blSuccess;
+			return err;
 		}
 
 		private Result CheckUser(String cellno, out BasicUserInfo userObj)

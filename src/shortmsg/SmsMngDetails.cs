@@ -88,7 +88,7 @@ namespace WcfFrimsLibrary.shortmsg
 			retObj.Title = "OK";
 			foreach (System.Data.DataRow dr in retData.Rows)
 			{
-				SmsMngObj obj = GetSelectItem(dr);
+				SmsMngObj obj = GetSmsMng(dr);
 				String jsonStr = getJsonData(obj);
 
 				retObj.Detail.Add(jsonStr);
@@ -97,7 +97,7 @@ namespace WcfFrimsLibrary.shortmsg
 			return retObj;
 		}
 
-		private SmsMngObj GetSelectItem(System.Data.DataRow dr)
+		private SmsMngObj GetSmsMng(System.Data.DataRow dr)
 		{
 			SmsMngObj obj = new SmsMngObj();
 			obj.Phone = dr["Phone"].ToString().TrimEnd();
@@ -158,13 +158,13 @@ namespace WcfFrimsLibrary.shortmsg
 
 			foreach (String cell in aryPhone)
 			{
-				String cid = cell;
+				String address = cell;
 				if (cell.Length > 10)
 				{
-					cid = cell.Substring(cell.Length - 10);
+					address = cell.Substring(cell.Length - 10);
 				}
-				cid += "@txt.bell.ca";
-				lst.Add(cid);
+				address += "@txt.bell.ca";
+				lst.Add(address);
 			}
 
 			return lst;
