@@ -65,13 +65,13 @@ namespace WcfFrimsLibrary.order
                         subData.strValue = subs[1];
                         if (subs.Length > 2)
                         {
-                            String strTmp = subs[1];
+                            String value = subs[1];
                             int jMax = subs.Length - 1;
                             for (int j1 = 2; j1 < jMax; j1++)
                             {
-                                strTmp += "," + subs[j1];
+                                value += "," + subs[j1];
                             }
-                            subData.strValue = strTmp;
+                            subData.strValue = value;
                             subData.osiTag = subs[jMax];
                         }
                         obj.datas.Add(subData);

@@ -12,26 +12,21 @@ namespace WcfFrimsLibrary.order
         /// </summary>
         public String GetInsertExtrSvcSql(String ordId, String name, String data, String strDt, String cid)
         {
-            String strX = "IF EXISTS (SELECT * FROM Brims.dbo.OrdExtraServicesData WHERE OD_ID='" + Esc(ordId) + "' AND OESI_ID='" + Esc(name) + "') UPDATE Brims.dbo.OrdExtraServicesData " +
+            return "IF EXISTS (SELECT * FROM Brims.dbo.OrdExtraServicesData WHERE OD_ID='" + Esc(ordId) + "' AND OESI_ID='" + Esc(name) + "') UPDATE Brims.dbo.OrdExtraServicesData " +
                 "SET OESD_Data='" + Esc(data) + "', OESD_Date='" + strDt +  "' WHERE OD_ID='" + Esc(ordId) + "' AND OESI_ID='" + Esc(name) + "' ELSE INSERT INTO Brims.dbo.OrdExtraServicesData " +
                 "(OD_ID, OESI_ID, OESD_Data, OESD_Date, Cust_ID) VALUES ('" + Esc(ordId) + "', '" + Esc(name) + "', '" + Esc(data) + "', '" + strDt + "', '" + Esc(cid) + "')";
-            return strX;
         }
 
         public String GetDeviceInfoSql(String pin)
         {
-            String strX = "SELECT C.Cust_ID, C.Cust_Name, C.Cust_Pro_Len, A.Asset_ID, A.Asset_BBID FROM Brims.dbo.Asset AS A LEFT JOIN Brims.dbo.Department AS B " +
+            return "SELECT C.Cust_ID, C.Cust_Name, C.Cust_Pro_Len, A.Asset_ID, A.Asset_BBID FROM Brims.dbo.Asset AS A LEFT JOIN Brims.dbo.Department AS B " +
                 "ON A.Dept_ID=B.Dept_ID LEFT JOIN Brims.dbo.Customer AS C ON B.Cust_ID=C.Cust_ID WHERE A.Asset_Pin='" + Esc(pin) + "'";
-
-            return strX;
         }
 
         public String GetOrdExtraSvcItemSql(String pin)
         {
-            String strX = "SELECT C.OESI_ID,C.OESI_Name,C.OESI_Name_Fr,C.OESI_Type,C.OESI_AddDay,C.OESI_Note,C.Cust_ID,C.OESI_Item,C.OESI_Unit FROM Brims.dbo.Asset AS A" +
+            return "SELECT C.OESI_ID,C.OESI_Name,C.OESI_Name_Fr,C.OESI_Type,C.OESI_AddDay,C.OESI_Note,C.Cust_ID,C.OESI_Item,C.OESI_Unit FROM Brims.dbo.Asset AS A" +
                 " JOIN Brims.dbo.Department AS B ON A.Dept_ID=B.Dept_ID JOIN Brims.dbo.OrdExtraServicesItem AS C ON B.Cust_ID=C.Cust_ID WHERE A.Asset_Pin='" + Esc(pin) + "' ORDER BY OESI_ID";
-
-            return strX;
         }
 
         /// <summary>
@@ -52,28 +47,22 @@ namespace WcfFrimsLibrary.order
                 tmpCellNo0 = cellno.Substring(1);
             }
 
-            String strX = "SELECT C.OESI_ID,C.OESI_Name,C.OESI_Name_Fr,C.OESI_Type,C.OESI_AddDay,C.OESI_Note,C.Cust_ID,C.OESI_Item,C.OESI_Unit FROM Brims.dbo.Asset AS A" +
+            return "SELECT C.OESI_ID,C.OESI_Name,C.OESI_Name_Fr,C.OESI_Type,C.OESI_AddDay,C.OESI_Note,C.Cust_ID,C.OESI_Item,C.OESI_Unit FROM Brims.dbo.Asset AS A" +
                 " JOIN Brims.dbo.Department AS B ON A.Dept_ID=B.Dept_ID JOIN Brims.dbo.OrdExtraServicesItem AS C ON B.Cust_ID=C.Cust_ID WHERE (Asset_Phone='" + Esc(tmpCellNo0) + "' OR Asset_Phone='"
                 + Esc(tmpCellNo1) + "')";
-
-            return strX;
         }
 
         public String GetDailyLogTypeSql(String pin)
         {
-            String strX = "SELECT C.DLT_ID,C.DLT_Name,C.DLT_Name_Fr,C.DLT_Status,C.DLT_Note,C.Cust_ID FROM Brims.dbo.Asset AS A" +
+            return "SELECT C.DLT_ID,C.DLT_Name,C.DLT_Name_Fr,C.DLT_Status,C.DLT_Note,C.Cust_ID FROM Brims.dbo.Asset AS A" +
                 " JOIN Brims.dbo.Department AS B ON A.Dept_ID=B.Dept_ID JOIN Brims.dbo.DailyLog_Type AS C ON B.Cust_ID=C.Cust_ID WHERE A.Asset_Pin='" + Esc(pin) + "'";
-
-            return strX;
         }
 
         public String GetOrdSubmitItemSql(String pin)
         {
             // The LEFT JOIN acts as an inner join here, because the WHERE filters on B.
-            String strX = "SELECT A.OSI_ID,A.OSI_Tag,A.OSI_DisplayName,A.OSI_OrderType, A.OSI_DisplayValue,A.OSI_SeqNo,A.OSI_Mandatory,A.OSI_ItemType,A.OSI_ItemList " +
+            return "SELECT A.OSI_ID,A.OSI_Tag,A.OSI_DisplayName,A.OSI_OrderType, A.OSI_DisplayValue,A.OSI_SeqNo,A.OSI_Mandatory,A.OSI_ItemType,A.OSI_ItemList " +
               "FROM Brims.dbo.OrderSubmitItem AS A LEFT JOIN Brims.dbo.Asset AS B ON A.Dept_ID=B.Dept_ID WHERE B.Asset_Pin='" + Esc(pin) + "' ORDER BY OSI_OrderType,OSI_SeqNo ";
-
-            return strX;
         }
 
         public String GetParaObjSql(String cellno)
@@ -88,10 +77,9 @@ namespace WcfFrimsLibrary.order
                 tmpCellNo0 = cellno.Substring(1);
             }
 
-            String strX = "SELECT PM_GPSSendTime,PM_GPSCaptureTime,PM_Push_Service,PM_SendDataWithGPS,PM_History_Ord,PM_History_Msg,PM_History_Log,PM_Pic_Num,PM_OrdUp_Mth,PM_OrdScanCube,PM_OrdScanCubeData" +
+            return "SELECT PM_GPSSendTime,PM_GPSCaptureTime,PM_Push_Service,PM_SendDataWithGPS,PM_History_Ord,PM_History_Msg,PM_History_Log,PM_Pic_Num,PM_OrdUp_Mth,PM_OrdScanCube,PM_OrdScanCubeData" +
                 " FROM Brims.dbo.Parameter AS A" +
                 " LEFT JOIN Brims.dbo.Asset AS B ON A.Dept_ID=B.Dept_ID WHERE (B.Asset_Phone='" + Esc(tmpCellNo0) + "' OR B.Asset_Phone='" + Esc(tmpCellNo1) + "')";
-            return strX;
         }
 
         /// <summary>

@@ -42,7 +42,7 @@ namespace WcfFrimsLibrary.order
         private List<String> UploadOrdExtrSvcData(List<OrdExtrSvcDataObject> list, String para)
         {
             List<String> reslst = new List<String>();
-            String strA = null;
+            String err = null;
             // 用Sql Server数据库导入数据
             using (System.Data.Odbc.OdbcConnection conn = new System.Data.Odbc.OdbcConnection(Constant.db_con))
             {
@@ -52,15 +52,15 @@ namespace WcfFrimsLibrary.order
                 }
                 catch (Exception e)
                 {
-                    strA = e.Message;
+                    err = e.Message;
                     reslst.Add("{\"Key\":\"DB\",\"Id\":\"0\",\"Msg\":\"FRIMS Database Connection Error.\"}");
                     return reslst;
                 }
                 //此次导入数据
-                strA = this.InsertExtrSvcPro(conn, list, para);
-                if (strA != null)
+                err = this.InsertExtrSvcPro(conn, list, para);
+                if (err != null)
                 {
-                    reslst.Add("{\"Key\":\"DB\",\"Id\":\"" + para + "\",\"Msg\":\"" + strA + "\"}");
+                    reslst.Add("{\"Key\":\"DB\",\"Id\":\"" + para + "\",\"Msg\":\"" + err + "\"}");
                 }
             }
 
@@ -73,12 +73,12 @@ namespace WcfFrimsLibrary.order
         private String InsertExtrSvcPro(System.Data.Odbc.OdbcConnection conn, List<OrdExtrSvcDataObject> list, String para)
         {
             String db_err = null;
-            List<String> list1 = GetInsertExtrSvcSqls(list, para);
+            List<String> sqls = GetInsertExtrSvcSqls(list, para);
 
             DbProcess dp = new DbProcess();
-            foreach (String strA in list1)
+            foreach (String sql in sqls)
             {
-                db_err = dp.UploadDB(conn, strA);
+                db_err = dp.UploadDB(conn, sql);
                 if (db_err != null)
                 {
                     break;
@@ -89,7 +89,7 @@ namespace WcfFrimsLibrary.order
 
         private List<String> GetInsertExtrSvcSqls(List<OrdExtrSvcDataObject> list, String para)
         {
-            List<String> list1 = new List<String>();
+            List<String> sqls = new List<String>();
             DataSql ds = new DataSql();
 
             String strDt = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
@@ -98,11 +98,11 @@ namespace WcfFrimsLibrary.order
             {
                 // Each row is written as an upsert keyed on the order and item id, so sending it
                 // again replaces the value.
-                String strB = ds.GetInsertExtrSvcSql(para, obj.id, obj.value, strDt, userObj.Cust_ID);
-                list1.Add(strB);
+                String sql = ds.GetInsertExtrSvcSql(para, obj.id, obj.value, strDt, userObj.Cust_ID);
+                sqls.Add(sql);
             }
 
-            return list1;
+            return sqls;
         }
 
         /// <summary>

@@ -37,13 +37,13 @@ namespace WcfFrimsLibrary.order
             }
 
             DataSql ds = new DataSql();
-            String strB1 = ds.GetOrdExtraSvcItemSql(Pin);
+            String sql = ds.GetOrdExtraSvcItemSql(Pin);
 
             DataProMs dpm = new DataProMs();
             DataTable dt;
             // GetData returns null on success. Anything else is reported as a general DB error.
-            String strA = dpm.GetData(Constant.db_con, strB1, out dt);
-            if(strA != null)
+            String err = dpm.GetData(Constant.db_con, sql, out dt);
+            if(err != null)
             {
                 result.Title = "Error";
                 result.Detail.Add("The DB operation error.");
@@ -107,12 +107,12 @@ namespace WcfFrimsLibrary.order
             }
 
             DataSql ds = new DataSql();
-            String strB1 = ds.GetMockupExtraSvcItemSql(CellNo);
+            String sql = ds.GetMockupExtraSvcItemSql(CellNo);
 
             DataProMs dpm = new DataProMs();
             DataTable dt;
-            String strA = dpm.GetData(Constant.db_con, strB1, out dt);
-            if (strA != null)
+            String err = dpm.GetData(Constant.db_con, sql, out dt);
+            if (err != null)
             {
                 result.Title = "Error";
                 result.Detail.Add("The DB operation error.");

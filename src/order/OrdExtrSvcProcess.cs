@@ -42,7 +42,7 @@ namespace WcfFrimsLibrary.order
         private List<String> UploadStatusDb(List<OrdExtrSvcObject> list)
         {
             List<String> reslst = new List<String>();
-            String strA = null;
+            String err = null;
             //请求Sql Server数据库
             using (System.Data.Odbc.OdbcConnection conn = new System.Data.Odbc.OdbcConnection(Constant.db_con))
             {
@@ -52,17 +52,17 @@ namespace WcfFrimsLibrary.order
                 }
                 catch (Exception e)
                 {
-                    strA = e.Message;
+                    err = e.Message;
                     reslst.Add("{\"Key\":\"DB\",\"Id\":\"0\",\"Msg\":\"FRIMS Database Connection Error.\"}");
                     return reslst;
                 }
 
                 foreach (OrdExtrSvcObject obj in list)
                 {
-                    strA = this.InsertExtrSvcPro(conn, obj);
-                    if (strA != null)
+                    err = this.InsertExtrSvcPro(conn, obj);
+                    if (err != null)
                     {
-                        reslst.Add("{\"Key\":\"DB\",\"Id\":\"" + HttpUtility.JavaScriptStringEncode(obj.OrderId) + "\",\"Msg\":\"" + strA + "\"}");
+                        reslst.Add("{\"Key\":\"DB\",\"Id\":\"" + HttpUtility.JavaScriptStringEncode(obj.OrderId) + "\",\"Msg\":\"" + err + "\"}");
                         
                     }
                 }
@@ -83,9 +83,9 @@ namespace WcfFrimsLibrary.order
             List<String> list = GetInsertExtrSvcSqls(obj);
 
             DbProcess dp = new DbProcess();
-            foreach (String strA in list)
+            foreach (String sql in list)
             {
-                db_err = dp.UploadDB(conn, strA);
+                db_err = dp.UploadDB(conn, sql);
                 if (db_err != null)
                 {
                     break;
@@ -111,40 +111,40 @@ namespace WcfFrimsLibrary.order
             //OrderId, Tailgate, Pomp_truck, Private_residence, Inside_pd, Detention_driver, Lumper_charge
             if(obj.Tailgate != null && obj.Tailgate == "1")
             {
-                String strB = ds.GetInsertExtrSvcSql(obj.OrderId, "1", obj.Tailgate, strDt, userObj.Cust_ID);
-                list.Add(strB);
+                String sql = ds.GetInsertExtrSvcSql(obj.OrderId, "1", obj.Tailgate, strDt, userObj.Cust_ID);
+                list.Add(sql);
                 
             }
 
             if (obj.Pomp_truck != null && obj.Pomp_truck == "1")
             {
-                String strB = ds.GetInsertExtrSvcSql(obj.OrderId, "2", obj.Pomp_truck, strDt, userObj.Cust_ID);
-                list.Add(strB);
+                String sql = ds.GetInsertExtrSvcSql(obj.OrderId, "2", obj.Pomp_truck, strDt, userObj.Cust_ID);
+                list.Add(sql);
 
             }
 
             if (obj.Private_residence != null && obj.Private_residence == "1")
             {
-                String strB = ds.GetInsertExtrSvcSql(obj.OrderId, "3", obj.Private_residence, strDt, userObj.Cust_ID);
-                list.Add(strB);
+                String sql = ds.GetInsertExtrSvcSql(obj.OrderId, "3", obj.Private_residence, strDt, userObj.Cust_ID);
+                list.Add(sql);
             }
 
             if (obj.Inside_pd != null && obj.Inside_pd == "1")
             {
-                String strB = ds.GetInsertExtrSvcSql(obj.OrderId, "4", obj.Inside_pd, strDt, userObj.Cust_ID);
-                list.Add(strB);
+                String sql = ds.GetInsertExtrSvcSql(obj.OrderId, "4", obj.Inside_pd, strDt, userObj.Cust_ID);
+                list.Add(sql);
             }
 
             if (obj.Detention_driver != null && (obj.Detention_driver != "" && obj.Detention_driver != "0"))
             {
-                String strB = ds.GetInsertExtrSvcSql(obj.OrderId, "5", obj.Detention_driver, strDt, userObj.Cust_ID);
-                list.Add(strB);
+                String sql = ds.GetInsertExtrSvcSql(obj.OrderId, "5", obj.Detention_driver, strDt, userObj.Cust_ID);
+                list.Add(sql);
             }
 
             if (obj.Lumper_charge != null && (obj.Lumper_charge != "" && obj.Lumper_charge != "0"))
             {
-                String strB = ds.GetInsertExtrSvcSql(obj.OrderId, "6", obj.Lumper_charge, strDt, userObj.Cust_ID);
-                list.Add(strB);
+                String sql = ds.GetInsertExtrSvcSql(obj.OrderId, "6", obj.Lumper_charge, strDt, userObj.Cust_ID);
+                list.Add(sql);
             }
 
             return list;

@@ -139,19 +139,17 @@ namespace WcfFrimsLibrary.order
         {
             // The whole statement is stored as a string literal, so its quotes are doubled a
             // second time here. Values already escaped inside it end up with four quotes.
-            String strA = strSql.Replace("'", "''");
+            String sqlText = strSql.Replace("'", "''");
             // The queue time is taken in UTC, while the status times inside the statement come
             // from the device.
             DateTime dtC = DateTime.Now.ToUniversalTime();
             StringBuilder sb = new StringBuilder();
-            String strI = "insert into Brims.dbo.UptoAS400 (UA_TYPE, UA_SQL, UA_DATE) values ('1','";
-            sb.Append(strI);
-            sb.Append(strA);
+            sb.Append("insert into Brims.dbo.UptoAS400 (UA_TYPE, UA_SQL, UA_DATE) values ('1','");
+            sb.Append(sqlText);
             sb.Append("','");
             sb.Append(dtC.ToString("yyyy-MM-dd HH:mm:ss"));
             sb.Append("')");
-            String strB = sb.ToString();
-            return strB;
+            return sb.ToString();
         }
 
         /// <summary>
@@ -299,9 +297,7 @@ namespace WcfFrimsLibrary.order
             }
             
             
-            String strA = sb.ToString();
-
-            return strA;
+            return sb.ToString();
         }
 
         /// <summary>
@@ -349,7 +345,7 @@ namespace WcfFrimsLibrary.order
                 sb.Append(obj.datas[i].strValue);
             }
 
-            String strMM = sb.ToString();
+            String misc = sb.ToString();
 
             DateTime dtC = obj.updatetime;
 
@@ -366,13 +362,11 @@ namespace WcfFrimsLibrary.order
             sb2.Append("','");
             sb2.Append(Esc(obj.type));
             sb2.Append("','");
-            sb2.Append(Esc(strMM));
+            sb2.Append(Esc(misc));
             sb2.Append("','");
             sb2.Append(dtC.ToString("yyyyMMddHHmm"));
             sb2.Append("')");
-            String str = sb2.ToString();
-
-            return str;
+            return sb2.ToString();
         }
 
         /// <summary>
@@ -398,25 +392,23 @@ namespace WcfFrimsLibrary.order
 
         private String GetSaveOrderUpdateSql(String cid, String strSql)
         {
-            String strA = strSql.Replace("'", "''");
+            String sqlText = strSql.Replace("'", "''");
             DateTime dtC = DateTime.Now.ToUniversalTime();
             StringBuilder sb = new StringBuilder();
-            String strI = "insert into Brims.dbo.UptoAS400 (UA_TYPE, UA_SQL, UA_DATE) values ('" + Esc(cid) + "','";
-            sb.Append(strI);
-            sb.Append(strA);
+            sb.Append("insert into Brims.dbo.UptoAS400 (UA_TYPE, UA_SQL, UA_DATE) values ('" + Esc(cid) + "','");
+            sb.Append(sqlText);
             sb.Append("','");
             sb.Append(dtC.ToString("yyyy-MM-dd HH:mm:ss"));
             sb.Append("')");
-            String strB = sb.ToString();
-            return strB;
+            return sb.ToString();
         }
 
         public List<OrderSubmitItemObj> GetOrderSubmitItems(OdbcConnection conn, String departid)
         {
             List<OrderSubmitItemObj> list = new List<OrderSubmitItemObj>();
-            String strB1 = "SELECT OSI_ID, OSI_Tag FROM Brims.dbo.OrderSubmitItem WHERE Dept_ID='" + Esc(departid) + "'";
+            String sql = "SELECT OSI_ID, OSI_Tag FROM Brims.dbo.OrderSubmitItem WHERE Dept_ID='" + Esc(departid) + "'";
             DataTable dt = null;
-            GetData(conn, strB1, out dt);
+            GetData(conn, sql, out dt);
             if (dt != null && dt.Rows.Count > 0)
             {
                 foreach (DataRow dr in dt.Rows)
@@ -455,7 +447,7 @@ namespace WcfFrimsLibrary.order
         /// </summary>
         private String GetData(OdbcConnection conn, String sql, out DataTable dt)
         {
-            String strA = null;
+            String err = null;
             dt = null;
             OdbcCommand cmd = null;
             OdbcDataReader dr = null;
@@ -468,7 +460,7 @@ namespace WcfFrimsLibrary.order
             }
             catch (Exception)
             {
-                strA = "Error for FRIMS Database Get Data Operation.";
+                err = "Error for FRIMS Database Get Data Operation.";
             }
             finally
             {
@@ -476,7 +468,7 @@ namespace WcfFrimsLibrary.order
                 if (cmd != null) cmd.Dispose();
             }
 
-            return strA;
+            return err;
         }
 
         private static String Esc(object value)

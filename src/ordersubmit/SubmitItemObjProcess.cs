@@ -59,9 +59,9 @@ namespace WcfFrimsLibrary.ordersubmit
                 }
                 list.Add(obj);
             }
-            foreach (List<SubmitItemObj> list1 in sublist)
+            foreach (List<SubmitItemObj> group in sublist)
             {
-                String json = GetListJson(list1);
+                String json = GetListJson(group);
                 reObj.Detail.Add(json);
             }
             return reObj;

@@ -90,26 +90,22 @@ namespace WcfFrimsLibrary.orderupdate
             sb.Append("select OD_Type, OD_Departid, OD_Orderno, OD_SeqId from Brims.dbo.OrderDetail where OD_ID='");
             sb.Append(SqlText(orderId));
             sb.Append("'");
-            String strSql2 = sb.ToString();
-            return strSql2;
+            return sb.ToString();
         }
 
         public String GetSaveOrderReadTimeSql(String strSql)
         {
             // Single Quote For SQL Server make it two continuous Single Quote
-            String str = strSql.Replace("'", "''");
+            String sqlText = strSql.Replace("'", "''");
 
             DateTime dt = DateTime.Now.ToUniversalTime();
             StringBuilder sb = new StringBuilder();
-            String strTmp = "insert into Brims.dbo.UptoAS400 (UA_TYPE, UA_SQL, UA_DATE) values ('0','";
-            sb.Append(strTmp);
-            sb.Append(str);
+            sb.Append("insert into Brims.dbo.UptoAS400 (UA_TYPE, UA_SQL, UA_DATE) values ('0','");
+            sb.Append(sqlText);
             sb.Append("','");
             sb.Append(dt.ToString("yyyy-MM-dd HH:mm:ss"));
             sb.Append("')");
-            strTmp = sb.ToString();
-
-            return strTmp;
+            return sb.ToString();
         }
 
         public String GetDateString(String data)
