@@ -19,10 +19,9 @@ namespace WcfFrimsLibrary
 
             float tempsx = 0;
             float tempsy = 0;
-            float tempscale = 0;
 
-            tempsx = (float)size.Width / (float)width;
-            tempsy = (float)size.Height / (float)height;
+            tempsx = (float)size.Width / width;
+            tempsy = (float)size.Height / height;
 
             // Example: 1200x900 into 600x400 gives ratios 0.5 and 0.444, so 0.444 is used and the
             // result is 533x400.

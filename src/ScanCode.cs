@@ -45,8 +45,7 @@ namespace WcfFrimsLibrary
                 {
                     using (System.Drawing.Image image = System.Drawing.Image.FromStream(ms))
                     {
-                        System.Drawing.Imaging.ImageFormat iformat = System.Drawing.Imaging.ImageFormat.Jpeg;
-                        image.Save(sPath, iformat);
+                        image.Save(sPath, System.Drawing.Imaging.ImageFormat.Jpeg);
 
                         BarcodeReader reader = new BarcodeReader { AutoRotate = true, TryInverted = true };
                         ZXing.Result codeResult = reader.Decode((System.Drawing.Bitmap)image);
@@ -159,8 +158,6 @@ namespace WcfFrimsLibrary
                 // Spaces are turned back into '+', which form encoding can change into spaces.
                 ImgIn = ImgIn.Replace(" ", "+");
 
-                string iStr = "";
-
                 string tStr = DateTime.Now.ToString("yyyyMMddHHmmss") + "_" + Guid.NewGuid().ToString("N");
                 string sPath = @"C:\work\2018\html5\Signature\Signature2\" + tStr + "_temp.png";
                 // The E: drive is preferred when present; otherwise a local folder is used.
@@ -185,7 +182,7 @@ namespace WcfFrimsLibrary
                 }
 
                 result.Title = "OK";
-                result.Detail.Add(iStr);
+                result.Detail.Add("");
 
                 //如果有同名就刪除掉
                 if (System.IO.File.Exists(sPath))
@@ -276,8 +273,7 @@ namespace WcfFrimsLibrary
             bc.ChecksumText = true;
             bc.StartStopText = true;
             bc.Extended = false;
-            Image img =bc.CreateDrawingImage(System.Drawing.Color.Black, System.Drawing.Color.White);
-            return img;
+            return bc.CreateDrawingImage(System.Drawing.Color.Black, System.Drawing.Color.White);
         }
 
         /// <summary>
@@ -396,7 +392,7 @@ namespace WcfFrimsLibrary
             {
                 // Accepts digits only, with no sign; values beyond Int64 range count as
                 // non-numeric.
-                Int64 x = Int64.Parse(mCode, System.Globalization.NumberStyles.None);
+                Int64.Parse(mCode, System.Globalization.NumberStyles.None);
                 isNum = true;
             }
             catch

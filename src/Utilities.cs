@@ -113,7 +113,6 @@ namespace WcfFrimsLibrary
 
 		public static bool CheckSum(String code, int in_sum)
 		{
-			int len = code.Length;
 			int sum = GetSum(code);
 
 			if (in_sum != sum)

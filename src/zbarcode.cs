@@ -26,8 +26,7 @@ namespace WcfFrimsLibrary
                         scanner.SetConfiguration(SymbolType.NONE, Config.ENABLE, 0);
                         scanner.SetConfiguration(SymbolType.CODE39, Config.ENABLE, 1);
                         scanner.SetConfiguration(SymbolType.CODE128, Config.ENABLE, 1);
-                        List<Symbol> Symbols = new List<Symbol>();
-                        Symbols = scanner.Scan(image);
+                        List<Symbol> Symbols = scanner.Scan(image);
                         if (Symbols != null && Symbols.Count > 0)
                         {
                             Log.WriteLog("ScanCode Result Count: " + Symbols.Count.ToString());
@@ -104,7 +103,7 @@ namespace WcfFrimsLibrary
             bool blRet = false;
             try
             {
-                long num = Int64.Parse(mCode, System.Globalization.NumberStyles.None);
+                Int64.Parse(mCode, System.Globalization.NumberStyles.None);
                 blRet = true;
             }
             catch
@@ -146,8 +145,7 @@ namespace WcfFrimsLibrary
                 scanner.SetConfiguration(SymbolType.CODE39, Config.ENABLE, 1);
                 scanner.SetConfiguration(SymbolType.CODE128, Config.ENABLE, 1);
 
-                List<Symbol> Symbols = new List<Symbol>();
-                Symbols = scanner.Scan(image);
+                List<Symbol> Symbols = scanner.Scan(image);
 
                 if (Symbols != null && Symbols.Count > 0)
                 {
@@ -190,7 +188,7 @@ namespace WcfFrimsLibrary
             //dispose the Graphics object
             g.Dispose();
             attributes.Dispose();
-            return newBitmap; ;
+            return newBitmap;
         }
 
 

@@ -23,7 +23,7 @@ namespace WcfFrimsLibrary.doccapture
                 mail = new MailMessage();
                 mail.From = new MailAddress(FROM, DISPLAY);
                 mail.To.Add(new MailAddress("support@itdesk.example"));
-                mail.Subject = "FRIMS Wcf Error (AssetId: " + assetId + ")"; ;
+                mail.Subject = "FRIMS Wcf Error (AssetId: " + assetId + ")";
                 mail.Body = strBody + "\n";
                 using (var smtp = new SmtpClient(URL))
                     smtp.Send(mail);

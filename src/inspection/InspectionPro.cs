@@ -189,8 +189,6 @@ namespace WcfFrimsLibrary.inspection
         /// </summary>
         private String GetSql(InspectionPara para, InspectionData obj, OdbcParameterCollection pars)
         {
-            // The time is computed but not used in the insert.
-            String ldt = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             String str = "INSERT INTO Brims.dbo.InspectionData (InspItem_ID,Asset_ID,Record_UtcTime,Record_DateTime,Location,Loc_Lat,Loc_Long,Truck_Maker," +
                 "Truck_Plate,Odometer_Read,Defect_Truck,Repair_Truck"; 
             if (!String.IsNullOrEmpty(para.Trailer1_Plate)) str += ",Trailer1_Plate";

@@ -174,14 +174,11 @@ namespace WcfFrimsLibrary.orderscan
         private String GetSaveScanDataSql(String cid, String data, OdbcParameterCollection pars)
         {
             DateTime utc = DateTime.Now.ToUniversalTime();
-            StringBuilder bui = new StringBuilder();
-            String str = "insert into Brims.dbo.UptoScanOrdAS400 (UA_TYPE, UA_Data, UA_DATE) values (?, ?, ?)";
-            bui.Append(str);
+            String sql = "insert into Brims.dbo.UptoScanOrdAS400 (UA_TYPE, UA_Data, UA_DATE) values (?, ?, ?)";
             pars.AddWithValue("@UA_TYPE", cid ?? "");
             pars.AddWithValue("@UA_Data", data ?? "");
             pars.AddWithValue("@UA_DATE", utc.ToString("yyyy-MM-dd HH:mm:ss"));
-            String rstr = bui.ToString();
-            return rstr;
+            return sql;
         }
     }
 }

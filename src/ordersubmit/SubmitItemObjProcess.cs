@@ -88,10 +88,8 @@ namespace WcfFrimsLibrary.ordersubmit
 
         private String GetListJson(List<SubmitItemObj> list)
         {
-            String str = "";
             JavaScriptSerializer oSerializer = new JavaScriptSerializer();
-            str = oSerializer.Serialize(list);
-            return str;
+            return oSerializer.Serialize(list);
         }
     }
 }

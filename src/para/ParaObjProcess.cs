@@ -105,10 +105,8 @@ namespace WcfFrimsLibrary.para
         // ////////////////////////////////////////// 
         private string GetListJson(List<ParaObj> list)
         {
-            string res = "";
             System.Web.Script.Serialization.JavaScriptSerializer oSerializer = new System.Web.Script.Serialization.JavaScriptSerializer();
-            res = oSerializer.Serialize(list);
-            return res;
+            return oSerializer.Serialize(list);
         }
     }
 }
