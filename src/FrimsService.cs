@@ -3,7 +3,7 @@ using System.IO;
 namespace WcfFrimsLibrary
 {
     /// <summary>
-    /// The service: each operation hands its call to the class that holds the job.
+    /// The service: each operation hands its call to the class that does its work.
     /// </summary>
     public class FrimsService : IFrimsService
     {

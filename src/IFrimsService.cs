@@ -5,9 +5,9 @@ using System.ServiceModel.Web;
 namespace WcfFrimsLibrary
 {
     /// <summary>
-    /// The service's operations, one for each job, over REST: POST with a JSON body that names the
-    /// parameters (the host's default), and the job's Result back as JSON. An operation that takes a
-    /// Stream reads the raw request body and finds its other parameters in the URI.
+    /// The service's operations over REST: POST with a JSON body that names the parameters (the
+    /// host's default), and the operation's Result back as JSON. An operation that takes a Stream
+    /// reads the raw request body and finds its other parameters in the URI.
     /// </summary>
     [ServiceContract]
     public interface IFrimsService

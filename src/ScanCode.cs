@@ -405,7 +405,7 @@ namespace WcfFrimsLibrary
 
         /// <summary>
         /// Sums the digit values and maps sum mod 43 onto the Code 39 character set; for example,
-        /// "12345678" sums to 36, which maps to 'A'.
+        /// "12345678" sums to 36, which maps to '-'.
         /// </summary>
         private string GetMod43(string data)
         {

@@ -14,7 +14,7 @@ using ZXing;
 namespace WcfFrimsLibrary.Tests
 {
     /// <summary>
-    /// The jobs outside Process that read and write the database.
+    /// The calls outside Process that read and write the database.
     /// </summary>
     public class JobsDbTests
     {

@@ -12,7 +12,7 @@ using ZXing;
 namespace WcfFrimsLibrary.Tests
 {
     /// <summary>
-    /// The jobs that need no server.
+    /// The calls that need no server.
     /// </summary>
     public class LibraryTests
     {

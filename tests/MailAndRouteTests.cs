@@ -13,7 +13,7 @@ using Xunit;
 namespace WcfFrimsLibrary.Tests
 {
     /// <summary>
-    /// The jobs that send mail or call the route API, read back from the stand-ins.
+    /// The calls that send mail or call the route API, read back from the stand-ins.
     /// </summary>
     public class MailAndRouteTests
     {

@@ -13,7 +13,7 @@ using Xunit;
 namespace WcfFrimsLibrary.Tests
 {
     /// <summary>
-    /// The Process jobs that read and write the database.
+    /// The Process calls that read and write the database.
     /// </summary>
     public class ProcessDbTests
     {

@@ -4,7 +4,7 @@ using System.IO;
 using ZXing;
 using ZXing.Common;
 
-// Several jobs name their files by the second, so the tests take turns.
+// Several calls name their files by the second, so the tests take turns.
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace WcfFrimsLibrary.Tests
